@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using ALMERO.Belge;
-using ALMERO.Arayuz;
-using ALMERO.Veri;
+using CY.Belge;
+using CY.Arayuz;
+using CY.Veri;
 
 namespace Formuliz {
     public sealed class FormulizSektoru : ArayuzSektoru {
@@ -43,6 +43,7 @@ namespace Formuliz {
                 // The check runs only when the material has component rows, and it tolerates ±0.5
                 // around 100, so a total of 99.6 passes silently while 99.4 or 100.6 raises a
                 // warning. The save is never blocked, because the record is always returned.
+                if (kalemler != null) k["bilesen_toplam"] = kalemler.Sum(x => x.Ondalik("oran_yuzde"));
                 if (kalemler != null && kalemler.Count > 0 && Math.Abs(k.Ondalik("bilesen_toplam") - 100m) > 0.5m)
                     app.Bildir("uyari", "Bileşen oranları toplamı %" + Tr.SayiKisa(k["bilesen_toplam"], 4) + "; tedarikçi bileşim belgesinden kontrol edin (100 olmalı).");
                 return k;
@@ -207,34 +208,34 @@ namespace Formuliz {
         /// </summary>
         public override System.Collections.Generic.IEnumerable<EkranSenaryosu> EkranSenaryolari(Uygulama app) {
             long formulId = app.Db.DegerTam("SELECT `aktif_formul_id` FROM `urun` WHERE `ad` = ?", "Lavanta Bahçesi Vücut Losyonu 250 ml");
-            if (formulId != 0) yield return new EkranSenaryosu("sayfa-formul-masasi-losyon", "s:formul-masasi", new { formulId = formulId });
+            if (formulId != 0) yield return new EkranSenaryosu("sayfa-formul-masasi-losyon", "s:formul-masasi", new { f = formulId });
             // LIKE with a trailing % matches any formula whose name starts with the text; ORDER BY
             // id LIMIT 1 picks the oldest such formula, so the scenario stays stable when later
             // versions are added.
             long pisik = app.Db.DegerTam("SELECT `id` FROM `formul` WHERE `ad` LIKE ? ORDER BY `id` LIMIT 1", "Pişik%");
-            if (pisik != 0) yield return new EkranSenaryosu("sayfa-formul-masasi-uygunsuz", "s:formul-masasi", new { formulId = pisik });
+            if (pisik != 0) yield return new EkranSenaryosu("sayfa-formul-masasi-uygunsuz", "s:formul-masasi", new { f = pisik });
             // MAX(id) picks the newest formula whose name starts with the text, so this scenario
             // opens the most recent version; with no match MAX yields NULL, and the scenario is
             // skipped when the value comes back as 0.
             long dusId = app.Db.DegerTam("SELECT MAX(`id`) FROM `formul` WHERE `ad` LIKE ?", "Duş jeli%");
-            if (dusId != 0) yield return new EkranSenaryosu("sayfa-formul-masasi-versiyon", "s:formul-masasi", new { formulId = dusId });
+            if (dusId != 0) yield return new EkranSenaryosu("sayfa-formul-masasi-versiyon", "s:formul-masasi", new { f = dusId });
             long tartimda = app.Db.DegerTam("SELECT `id` FROM `uretim_emri` WHERE `durum` = 'tartimda' ORDER BY `id` DESC LIMIT 1");
-            if (tartimda != 0) yield return new EkranSenaryosu("sayfa-atolye-tartim", "s:atolye", new { emirTuru = "uretim_emri", emirId = tartimda });
+            if (tartimda != 0) yield return new EkranSenaryosu("sayfa-atolye-tartim", "s:atolye", new { v = "uretim_emri", id = tartimda });
             long planli = app.Db.DegerTam("SELECT `id` FROM `uretim_emri` WHERE `durum` = 'planlandi' ORDER BY `id` DESC LIMIT 1");
-            if (planli != 0) yield return new EkranSenaryosu("sayfa-atolye-planli", "s:atolye", new { emirTuru = "uretim_emri", emirId = planli });
+            if (planli != 0) yield return new EkranSenaryosu("sayfa-atolye-planli", "s:atolye", new { v = "uretim_emri", id = planli });
             long dolumId = app.Db.DegerTam("SELECT `id` FROM `dolum_emri` WHERE `durum` = 'tamamlandi' ORDER BY `id` DESC LIMIT 1");
-            if (dolumId != 0) yield return new EkranSenaryosu("sayfa-atolye-dolum", "s:atolye", new { emirTuru = "dolum_emri", emirId = dolumId });
+            if (dolumId != 0) yield return new EkranSenaryosu("sayfa-atolye-dolum", "s:atolye", new { v = "dolum_emri", id = dolumId });
             // Picks the lot that was weighed into the most production weighings, tie-broken by the
             // lowest lot id, so the forward trace starts from a lot that feeds several batches.
             long lotTartim = app.Db.DegerTam("SELECT `lot_id` FROM `uretim_tartim` WHERE `lot_id` IS NOT NULL AND `tartilan_kg` > 0 GROUP BY `lot_id` ORDER BY COUNT(*) DESC, `lot_id` LIMIT 1");
-            if (lotTartim != 0) yield return new EkranSenaryosu("sayfa-izlenebilirlik-ileri", "s:izlenebilirlik", new { lotId = lotTartim });
+            if (lotTartim != 0) yield return new EkranSenaryosu("sayfa-izlenebilirlik-ileri", "s:izlenebilirlik", new { lot = lotTartim });
             // Picks the lot on the most recently shipped dispatch line, so the backward trace
             // starts from a lot that has actually reached a customer.
             long sevkLot = app.Db.DegerTam("SELECT sk.`lot_id` FROM `sevkiyat_kalem` sk JOIN `sevkiyat` s ON s.`id` = sk.`sevkiyat_id` WHERE s.`durum` = 'sevk_edildi' ORDER BY s.`sevk_tarihi` DESC LIMIT 1");
-            if (sevkLot != 0) yield return new EkranSenaryosu("sayfa-izlenebilirlik-geri", "s:izlenebilirlik", new { lotId = sevkLot });
-            yield return new EkranSenaryosu("sayfa-kalite-masasi-qc", "s:kalite-masasi", new { sekme = "qc" });
-            yield return new EkranSenaryosu("sayfa-kalite-masasi-stabilite", "s:kalite-masasi", new { sekme = "stabilite" });
-            yield return new EkranSenaryosu("sayfa-kalite-masasi-uts", "s:kalite-masasi", new { sekme = "uts" });
+            if (sevkLot != 0) yield return new EkranSenaryosu("sayfa-izlenebilirlik-geri", "s:izlenebilirlik", new { lot = sevkLot });
+            yield return new EkranSenaryosu("sayfa-kalite-masasi-qc", "s:kalite-masasi", new { sek = "qc" });
+            yield return new EkranSenaryosu("sayfa-kalite-masasi-stabilite", "s:kalite-masasi", new { sek = "stabilite" });
+            yield return new EkranSenaryosu("sayfa-kalite-masasi-uts", "s:kalite-masasi", new { sek = "uts" });
         }
     }
 }

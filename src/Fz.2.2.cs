@@ -59,7 +59,7 @@ public static partial class Fz
         ["dis_macunu"] = new SccsTipi("Diş macunu (yetişkin)", 2.75m, 0.05m),
     };
 
-    public static readonly (string, string)[] UbdBelgeleri =
+    public static readonly (string tur, string ad)[] UbdBelgeleri =
     {
         ("urun_tanimi", "Ürün tanımı ve sorumlu kişi bilgisi"),
         ("kantitatif_formul", "Kalitatif ve kantitatif formül"),

@@ -37,20 +37,7 @@ public static partial class Fz
         public List<long> Dolumlar = new List<long>();
         public List<long> Mamuller = new List<long>();
         public List<Kayit> Sevkler = new List<Kayit>();
-        public List<(long, long)> Musteriler = new List<(long, long)>();
-    }
-
-    public sealed partial record IzGirdisi
-    {
-        public IzGirdisi(string Kaynak, long LotId, decimal Miktar, string Birim, long? Kisi, long? Kontrol)
-        {
-            this.Kaynak = Kaynak;
-            this.LotId = LotId;
-            this.Miktar = Miktar;
-            this.Birim = Birim;
-            this.Kisi = Kisi;
-            this.Kontrol = Kontrol;
-        }
+        public List<(long CariId, long Adet)> Musteriler = new List<(long CariId, long Adet)>();
     }
 
     /// <summary>Dolum kapanışı: karantinada mamul lotu, bulk ve ambalaj tüketimi,
@@ -75,7 +62,7 @@ public static partial class Fz
             ["sahit_adet"] = emir.Tam("sahit_adet"), ["sahip"] = "firma",
             ["sahit_saklama_bitis"] = skt != null ? AyEkle(skt, 12) : null,
             ["depo_yeri"] = "Mamul karantina",
-        }, sec: KaydetSecenek.SessizSecenek);
+        }, secenek: KaydetSecenek.SessizSecenek);
         // The order is linked to the new finished lot before any stock is booked.
         Guncelle(app, "dolum_emri", new Kayit { ["mamul_lot_id"] = mamul }, emirId);
 
@@ -132,7 +119,7 @@ public static partial class Fz
         {
             ["analiz_turu"] = "mamul", ["lot_id"] = mamul, ["urun_id"] = urun.Id, ["formul_id"] = fo?.Id,
             ["numune_tarihi"] = tarih, ["karar"] = "beklemede", ["aciklama"] = $"{emir.Metin("no")} dolum kapanışında otomatik açıldı.",
-        }, altKalemlerKsv: plan, sec: new KaydetSecenek { Sessiz = true, Denetim = false });
+        }, kalemler: plan, secenek: new KaydetSecenek { Sessiz = true, Denetim = false });
     }
 
     // ===================================================================
@@ -276,6 +263,9 @@ public static partial class Fz
         var kalemRows = kalemler ?? (eski != null ? app.Kalemler("siparis", eski.Id) : new List<Kayit>());
         var hesap = SiparisHesap(app, kalemRows, k.Ondalik("kurulum_maliyeti"));
         k["maliyet_toplam"] = hesap.Maliyet;
+        k["kar_yuzde"] = hesap.Kar;
+        k["ara_toplam"] = hesap.Ara;
+        k["toplam_adet"] = kalemRows.Sum(x => x.Tam("adet"));
         if (k.Tam("yonetici_onayi") == 1 && (eski?.Tam("yonetici_onayi") ?? 0) != 1)
         {
             // The admin check applies only when a user is logged in; without a user the approval

@@ -282,7 +282,7 @@ public static partial class Fz
                 // counts restrictions that apply to the product context.
                 if (!KisitUygular(k, baglam)) continue;
                 var ek = k.Metin("ek_no");
-                if (mad.Ek.All(x => x.ek != ek)) mad.Ek.Add((ek, EkAdlari.TryGetValue(ek, out var ea) ? ea : ek));
+                if (mad.Ek.All(x => x.Ek != ek)) mad.Ek.Add((ek, EkAdlari.TryGetValue(ek, out var ea) ? ea : ek));
                 if (ek == "ek2_yasakli")
                 {
                     DurumKotu(ref mad.Durum, "uygunsuz");

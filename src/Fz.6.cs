@@ -41,7 +41,7 @@ public static partial class Fz
         }
 
         if (Ms(k, "emir_turu", "ticari") == "ticari"
-            && formul.Metin("durum") != "dondurulmus")
+            && formul.Metin("durum") != "dondurulmus" && eskiDurum == null)
         {
             throw new Hata("Ticari üretim emri yalnızca dondurulmuş formülden açılır (" + FormulEtiketi(formul) + ": " + SecimAdi(app, "formul", "durum", formul["durum"]) + "). Numune için \"Ar-Ge / numune\" emri seçin.");
         }
@@ -117,6 +117,8 @@ public static partial class Fz
             // is 98%. Above 101% means more came out than went in. When nothing was weighed, yield
             // is 0 and the warning always fires.
             var verim = tartilan > 0 ? k.Ondalik("gerceklesen_bulk_kg") / tartilan * 100m : 0m;
+            k["toplam_tartilan_kg"] = tartilan;
+            k["verim_yuzde"] = Yuvarla(verim, 2);
             var minV = app.SektorAyarOndalik("min_verim_yuzde", 97m);
             if (verim < minV || verim > 101m)
             {
@@ -259,7 +261,7 @@ public static partial class Fz
             ["analiz_turu"] = "bulk", ["lot_id"] = lotId, ["urun_id"] = emir.Tam("urun_id"), ["formul_id"] = emir.Tam("formul_id"),
             ["numune_tarihi"] = Gun(btn), ["karar"] = "beklemede",
             ["aciklama"] = emir.Metin("parti_no") + " parti kapanışında otomatik açıldı.",
-        }, secenek: new KaydetSecenek { Sessiz = true, Denetim = false }, detaylar: spek);
+        }, secenek: new KaydetSecenek { Sessiz = true, Denetim = false }, kalemler: spek);
     }
 
     /// <summary>Nominal miktara göre izin verilen negatif hata (Tne).</summary>
@@ -521,6 +523,8 @@ public static partial class Fz
             // material must match exactly. Other material may differ by the larger of 1 unit or
             // 0.5% of the amount issued.
             var fark = ver - satir.Tam("kullanilan_adet") - satir.Tam("fire_adet") - satir.Tam("iade_adet");
+            satir["mutabakat_farki"] = fark;
+            if (satir.Id != 0) Guncelle(app, "dolum_sarf", new Kayit { ["mutabakat_farki"] = fark }, satir.Id);
             // A line counts as printed if either the line itself or the product recipe marks it
             // so.
             var basili = satir.Tam("basili") == 1 || (reçete.TryGetValue(malId, out var x) && x.Tam("basili") == 1);

@@ -21,7 +21,7 @@ namespace Formuliz
 		public sealed class MevzuatSonucu
 		{
 			public List<Madde> Maddeler = new();
-			public List<(string tip, string metin)> Sorunlar = new();
+			public List<(string tur, string metin)> Sorunlar = new();
 			/// <summary>
 			/// Sonuc starts as "kontrol_edilmedi", so a result never checked is told apart from a
 			/// passed or failed one; EnDusukMos stays null until a margin is found.

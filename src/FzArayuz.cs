@@ -99,7 +99,7 @@ public static class FzArayuz
             // The id is copied to a local variable so the click handler captures just the number,
             // not the whole record.
             long id = k.Id;
-            icerik.Children.Add(Ui.Buton("Formül masası", "ikincil", "laboratuvar", () => Gezgin.Sayfa("formul-masasi", new { varlik = "urun", id })));
+            icerik.Children.Add(Ui.Buton("Formül masası", "ikincil", "laboratuvar", () => Gezgin.Sayfa("formul-masasi", new { v = "urun", id })));
         }
         return Ui.Bolum("Uyum ve maliyet özeti", icerik);
     }
@@ -111,7 +111,7 @@ public static class FzArayuz
             : Ui.Uyari("Mevzuat kontrolünde bulgu yok.", "basari");
         long id = k.Id;
         return Ui.Bolum("Mevzuat ve INCI", Ui.Dikey(10, bildirim,
-            Ui.Buton("Formül masasında aç", "ana", "laboratuvar", () => Gezgin.Sayfa("formul-masasi", new { varlik = "formul", id }))));
+            Ui.Buton("Formül masasında aç", "ana", "laboratuvar", () => Gezgin.Sayfa("formul-masasi", new { v = "formul", id }))));
     }
 
     public static UIElement? SiparisMaliyeti(Kayit k, Uygulama app)
@@ -193,7 +193,7 @@ public static class FzArayuz
         var yigin = Ui.Dikey(10);
         if (kilit.Count > 0) yigin.Children.Add(Ui.Uyari("Başlamadan önce giderilmeli: " + string.Join("; ", kilit), "uyari"));
         long id = k.Id;
-        yigin.Children.Add(Ui.Buton("Atölye ekranında aç", "ana", "baret", () => Gezgin.Sayfa("atolye", new { varlik = "uretim_emri", id })));
+        yigin.Children.Add(Ui.Buton("Atölye ekranında aç", "ana", "baret", () => Gezgin.Sayfa("atolye", new { v = "uretim_emri", id })));
         return Ui.Bolum("Atölye", yigin);
     }
 
@@ -215,7 +215,7 @@ public static class FzArayuz
         };
         long id = k.Id;
         return Ui.Bolum("Net miktar ve verim", Ui.Dikey(10, Ui.Izgara(kartlar),
-            Ui.Buton("Atölye ekranında aç", "ikincil", "baret", () => Gezgin.Sayfa("atolye", new { varlik = "dolum_emri", id }))));
+            Ui.Buton("Atölye ekranında aç", "ikincil", "baret", () => Gezgin.Sayfa("atolye", new { v = "dolum_emri", id }))));
     }
 
     public static UIElement UbdTamamlanma(Kayit k, Uygulama app)

@@ -1,12 +1,12 @@
 using System.Globalization;
 
-using ALMERO.Arayuz;
+using CY.Arayuz;
 
-using ALMERO.Belge;
+using CY.Belge;
 
-using ALMERO.Veri;
+using CY.Veri;
 
-using Veri = ALMERO.Veri;
+using Veri = CY.Veri;
 
 namespace Formuliz;
 

@@ -97,9 +97,9 @@ public static class TeraziOkuyucu
         if (m.Groups.Count > 2 && m.Groups[2].Success &&
             m.Groups[2].Value.Equals("g", StringComparison.OrdinalIgnoreCase))
             deger /= 1000m;
-        // The result is rounded to three decimals, which is gram precision. For example 1234.5 g
-        // becomes 1.235.
-        return Math.Round(deger, 3, MidpointRounding.AwayFromZero);
+        // The result is rounded to four decimals, which keeps the scale's 0.1 g. For example 1234.5 g
+        // becomes 1.2345.
+        return Math.Round(deger, 4, MidpointRounding.AwayFromZero);
     }
 
     public static List<string> Portlar()
