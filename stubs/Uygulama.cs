@@ -21,8 +21,7 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
         Db = new Veritabani(veritabaniYolu);
         if (Db.DegerTam("SELECT COUNT(*) FROM sqlite_master WHERE name = 'secim'") == 0) Db.Betik(sema);
         Db.Betik(CerceveSemasi);
-        Tablolar = Db.KolonTam("SELECT rowid FROM sqlite_master WHERE type = 'table' ORDER BY rowid").Count == 0 ? new List<string>()
-            : Db.Satirlar("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY rowid").Select(k => k.Metin("name")).Where(t => !CerceveTablolari.Contains(t)).ToList();
+        Tablolar = Db.Satirlar("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY rowid").Select(k => k.Metin("name")).Where(t => !CerceveTablolari.Contains(t)).ToList();
         foreach (var t in Tablolar)
             foreach (var fk in Db.Satirlar("SELECT `table`, `from` FROM pragma_foreign_key_list(?) WHERE on_delete = 'CASCADE'", t))
                 kalemTablolari[t] = (fk.Metin("table"), fk.Metin("from"));
@@ -121,7 +120,7 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
         try {
             Db.Islem(() => {
                 var eski = id is > 0 ? Db.Satir($"SELECT * FROM {Db.Q(tablo)} WHERE `id` = ?", id.Value) ?? throw new Hata("Kayıt bulunamadı.") : null;
-                var k = eski?.Kopya() ?? Varsayilanlar(tablo).Birlestir(new Kayit());
+                var k = eski?.Kopya() ?? Varsayilanlar(tablo);
                 k.Birlestir(veri);
                 k.Remove("id");
                 if (eski != null) k["id"] = eski.Id;
@@ -211,8 +210,8 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
         if (id == 0) return "";
         var k = Db.Satir($"SELECT * FROM {Db.Q(tablo)} WHERE `id` = ?", id);
         if (k is null) return "#" + id;
-        var parcalar = new[] { "lot_no", "no", "kod", "parti_no" }.Select(k.MetinVeyaNull).Take(1)
-            .Concat(new[] { "unvan", "ad", "baslik" }.Select(k.MetinVeyaNull).Where(x => x != null).Take(1)).Where(x => x != null).ToList();
+        var parcalar = new[] { "lot_no", "no", "kod", "parti_no" }.Select(k.MetinVeyaNull).Where(x => x != null).Take(1)
+            .Concat(new[] { "unvan", "ad", "baslik" }.Select(k.MetinVeyaNull).Where(x => x != null).Take(1)).ToList();
         return parcalar.Count == 0 ? "#" + id : string.Join(" · ", parcalar);
     }
 
