@@ -523,8 +523,6 @@ public static partial class Fz
             // material must match exactly. Other material may differ by the larger of 1 unit or
             // 0.5% of the amount issued.
             var fark = ver - satir.Tam("kullanilan_adet") - satir.Tam("fire_adet") - satir.Tam("iade_adet");
-            satir["mutabakat_farki"] = fark;
-            if (satir.Id != 0) Guncelle(app, "dolum_sarf", new Kayit { ["mutabakat_farki"] = fark }, satir.Id);
             // A line counts as printed if either the line itself or the product recipe marks it
             // so.
             var basili = satir.Tam("basili") == 1 || (reçete.TryGetValue(malId, out var x) && x.Tam("basili") == 1);

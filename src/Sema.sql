@@ -96,7 +96,7 @@ CREATE TABLE dolum_emri (id INTEGER PRIMARY KEY AUTOINCREMENT, olusturma TEXT, g
 CREATE TABLE dolum_sarf (id INTEGER PRIMARY KEY AUTOINCREMENT, olusturma TEXT, guncelleme TEXT, olusturan_id INTEGER,
   dolum_emri_id INTEGER REFERENCES dolum_emri(id) ON DELETE CASCADE, malzeme_id INTEGER, teorik_adet INTEGER,
   basili INTEGER, lot_id INTEGER, verilen_adet INTEGER, kullanilan_adet INTEGER, fire_adet INTEGER, iade_adet INTEGER,
-  mutabakat_farki INTEGER);
+  mutabakat_farki INTEGER GENERATED ALWAYS AS (COALESCE(verilen_adet, 0) - COALESCE(kullanilan_adet, 0) - COALESCE(fire_adet, 0) - COALESCE(iade_adet, 0)));
 
 CREATE TABLE kalite_analiz (id INTEGER PRIMARY KEY AUTOINCREMENT, olusturma TEXT, guncelleme TEXT, olusturan_id INTEGER,
   no TEXT, analiz_turu TEXT, lot_id INTEGER, urun_id INTEGER, formul_id INTEGER, numune_tarihi TEXT, analiz_tarihi TEXT,

@@ -128,14 +128,15 @@ public static class Tr {
 
 /// <summary>Seeded random demo values: the same seed gives the same values.</summary>
 public static class Demo {
-    private static Random rnd = new(1);
+    [ThreadStatic] private static Random? rnd;
     private static readonly string[] Adlar = { "Ayşe", "Mehmet", "Fatma", "Ahmet", "Zeynep", "Mustafa", "Elif", "Emre", "Deniz", "Can" };
     private static readonly string[] Soyadlar = { "Yılmaz", "Kaya", "Demir", "Şahin", "Çelik", "Yıldız", "Aydın", "Öztürk", "Arslan", "Doğan" };
 
     public static void Tohum(int tohum) => rnd = new Random(tohum);
-    public static long Sayi(long enAz, long enCok) => rnd.NextInt64(enAz, enCok + 1);
-    public static string Vkn() => string.Concat(Enumerable.Range(0, 10).Select(_ => rnd.Next(10)));
-    public static string Telefon() => "05" + rnd.Next(30, 60) + " " + rnd.Next(100, 1000) + " " + rnd.Next(10, 100) + " " + rnd.Next(10, 100);
-    public static string Plaka(string ilKodu) => ilKodu + " " + string.Concat(Enumerable.Range(0, 3).Select(_ => (char)('A' + rnd.Next(26)))) + " " + rnd.Next(100, 1000);
-    public static string AdSoyad() => Adlar[rnd.Next(Adlar.Length)] + " " + Soyadlar[rnd.Next(Soyadlar.Length)];
+    private static Random Rnd => rnd ??= new Random(1);
+    public static long Sayi(long enAz, long enCok) => Rnd.NextInt64(enAz, enCok + 1);
+    public static string Vkn() => string.Concat(Enumerable.Range(0, 10).Select(_ => Rnd.Next(10)));
+    public static string Telefon() => "05" + Rnd.Next(30, 60) + " " + Rnd.Next(100, 1000) + " " + Rnd.Next(10, 100) + " " + Rnd.Next(10, 100);
+    public static string Plaka(string ilKodu) => ilKodu + " " + string.Concat(Enumerable.Range(0, 3).Select(_ => (char)('A' + Rnd.Next(26)))) + " " + Rnd.Next(100, 1000);
+    public static string AdSoyad() => Adlar[Rnd.Next(Adlar.Length)] + " " + Soyadlar[Rnd.Next(Soyadlar.Length)];
 }
