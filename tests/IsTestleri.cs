@@ -215,4 +215,31 @@ public class IsTestleri {
         var yeni = new Kayit { ["urun_id"] = e["urun_id"], ["formul_id"] = e["formul_id"], ["parti_kg"] = 50, ["planlanan_tarih"] = Tr.Bugun(), ["kazan_id"] = e["kazan_id"], ["emir_turu"] = "ticari" };
         Assert.Contains("dondurulmuş formülden", Assert.Throws<Hata>(() => app.Kaydet("uretim_emri", yeni)).Message);
     }
+
+    [Fact]
+    public void EkranSenaryolariSayfaninOkuduguKayitlariAdlandirir() {
+        var app = Ortam.Demo();
+        var senaryolar = new FormulizSektoru().EkranSenaryolari(app).ToList();
+        Assert.Equal(11, senaryolar.Count);
+        foreach (var s in senaryolar) {
+            var b = new CY.Arayuz.SayfaBaglami(app, CY.Arayuz.SayfaBaglami.Oku(s.Parametreler));
+            switch (s.Hedef) {
+                case "s:formul-masasi": Assert.NotNull(Fz.Satir(app, "formul", b.Al("f"))); break;
+                case "s:atolye": Assert.NotNull(Fz.Satir(app, b.Al("v"), b.Al("id"))); break;
+                case "s:izlenebilirlik": Assert.NotNull(Fz.Satir(app, "lot", b.Al("lot"))); break;
+                default: Assert.Contains(b.Al("sek"), new[] { "qc", "stabilite", "uts" }); break;
+            }
+        }
+    }
+
+    [Fact]
+    public void ListeSanalDegerleriVeSatirRenkleriniVerir() {
+        var app = Ortam.Demo();
+        foreach (var m in app.Listele("malzeme"))
+            Assert.Equal(app.Db.DegerOndalik("SELECT COALESCE(SUM(`kalan_miktar`),0) FROM `lot` WHERE `malzeme_id` = ? AND `durum` = 'onayli'", m.Id), m.Ondalik("stok_onayli"));
+        var renk = app.Davranis.SatirRenkleri["lot"];
+        Assert.All(app.Listele("lot", new Kosul { ["durum"] = "karantina" }), l => Assert.Equal("sari", renk(l, app)));
+        Assert.All(app.Listele("lot", new Kosul { ["durum"] = new[] { "ret", "bloke" } }), l => Assert.Equal("kirmizi", renk(l, app)));
+        Assert.NotEmpty(app.Listele("ekipman", new Kosul { ["durum"] = "aktif" }).Where(e => e.Tam("kullanima_uygun") == 1));
+    }
 }
