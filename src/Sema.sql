@@ -5,13 +5,13 @@
 -- Tarih 'yyyy-MM-dd', tarih-saat 'yyyy-MM-dd HH:mm:ss' metin.
 
 CREATE TABLE cari (id INTEGER PRIMARY KEY AUTOINCREMENT, olusturma TEXT, guncelleme TEXT, olusturan_id INTEGER,
-  unvan TEXT, tur TEXT, yetkili_kisi TEXT, eposta TEXT, telefon TEXT, vkn_tckn TEXT, vergi_dairesi TEXT,
+  unvan TEXT NOT NULL, tur TEXT, yetkili_kisi TEXT, eposta TEXT, telefon TEXT, vkn_tckn TEXT, vergi_dairesi TEXT,
   il TEXT, ilce TEXT, adres TEXT, aktif INTEGER DEFAULT 1, sorumlu_kisi_mi INTEGER, uts_firma_no TEXT,
   sorumlu_kisi_etiket_adresi TEXT, fason_sozlesme_no TEXT, fason_sozlesme_bitis TEXT, izinli_fire_yuzde NUMERIC,
   vade_gun INTEGER, tedarikci_onay_durumu TEXT, tedarikci_degerlendirme TEXT, notlar TEXT);
 
 CREATE TABLE malzeme (id INTEGER PRIMARY KEY AUTOINCREMENT, olusturma TEXT, guncelleme TEXT, olusturan_id INTEGER,
-  kod TEXT, ad TEXT, malzeme_turu TEXT, inci_adi TEXT, cas_no TEXT, fonksiyon TEXT, birim TEXT,
+  kod TEXT, ad TEXT NOT NULL, malzeme_turu TEXT, inci_adi TEXT, cas_no TEXT, fonksiyon TEXT, birim TEXT,
   birim_fiyat NUMERIC, doviz TEXT DEFAULT 'try', tedarikci_id INTEGER, min_stok NUMERIC, tedarik_suresi_gun INTEGER,
   retest_ay INTEGER, coa_zorunlu INTEGER, spesifikasyon TEXT, tartim_toleransi_yuzde NUMERIC, kritik_malzeme INTEGER,
   aktif INTEGER DEFAULT 1, bilesen_toplam NUMERIC);
@@ -20,7 +20,7 @@ CREATE TABLE malzeme_bilesen (id INTEGER PRIMARY KEY AUTOINCREMENT, olusturma TE
   malzeme_id INTEGER REFERENCES malzeme(id) ON DELETE CASCADE, inci_adi TEXT, cas_no TEXT, oran_yuzde NUMERIC, nano INTEGER);
 
 CREATE TABLE urun (id INTEGER PRIMARY KEY AUTOINCREMENT, olusturma TEXT, guncelleme TEXT, olusturan_id INTEGER,
-  kod TEXT, ad TEXT, marka TEXT, kategori TEXT, kullanim_tipi TEXT DEFAULT 'durulanmayan',
+  kod TEXT, ad TEXT NOT NULL, marka TEXT, kategori TEXT, kullanim_tipi TEXT DEFAULT 'durulanmayan',
   uygulama_bolgesi TEXT DEFAULT 'genel', hedef_kullanici TEXT DEFAULT 'yetiskin', sprey INTEGER, mos_urun_tipi TEXT,
   nominal_miktar NUMERIC, nominal_birim TEXT DEFAULT 'ml', yogunluk_g_ml NUMERIC, qn_g NUMERIC, fazla_dolum_yuzde NUMERIC,
   hedef_dolum_g NUMERIC GENERATED ALWAYS AS (ROUND(qn_g * (1 + COALESCE(fazla_dolum_yuzde, 0) / 100.0), 3)), gtin TEXT, raf_omru_ay INTEGER, pao_ay INTEGER, etiket_tarih_turu TEXT,

@@ -148,7 +148,6 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
         } finally {
             if (secenek.Sessiz) sessiz--;
         }
-        if (!secenek.Sessiz) Bildir("basari", "Kaydedildi.");
         return sonuc;
     }
 
