@@ -62,8 +62,10 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
 
     // ------------------------------------------------------------------ records
 
+    private Kayit? Satir(string tablo, long id) => Db.Satir($"SELECT * FROM {Db.Q(tablo)} WHERE `id` = ?", id);
+
     public Kayit? Getir(string tablo, long id) {
-        var k = Db.Satir($"SELECT * FROM {Db.Q(tablo)} WHERE `id` = ?", id);
+        var k = Satir(tablo, id);
         return k is null ? null : SanalDoldur(tablo, k);
     }
 
@@ -119,7 +121,7 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
         if (secenek.Sessiz) sessiz++;
         try {
             Db.Islem(() => {
-                var eski = id is > 0 ? Db.Satir($"SELECT * FROM {Db.Q(tablo)} WHERE `id` = ?", id.Value) ?? throw new Hata("Kayıt bulunamadı.") : null;
+                var eski = id is > 0 ? Satir(tablo, id.Value) ?? throw new Hata("Kayıt bulunamadı.") : null;
                 var k = eski?.Kopya() ?? Varsayilanlar(tablo);
                 k.Birlestir(veri);
                 k.Remove("id");
@@ -131,7 +133,7 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
                 k["guncelleme"] = Tr.Simdi();
                 if (eski is null) {
                     k["olusturma"] = Tr.Simdi();
-                    k["olusturan_id"] = Fz(Kimlik);
+                    k["olusturan_id"] = Olusturan(Kimlik);
                     foreach (var alan in new[] { "no", "kod", "parti_no" })
                         if (Db.Kolonlar(tablo).Contains(alan) && k.Bos(alan)) k[alan] = Numara(tablo, alan);
                     sonuc = Db.Ekle(tablo, k);
@@ -140,7 +142,7 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
                     Db.Guncelle(tablo, k, sonuc);
                 }
                 if (kl != null) KalemleriYaz(tablo, sonuc, kl);
-                var yeni = Db.Satir($"SELECT * FROM {Db.Q(tablo)} WHERE `id` = ?", sonuc)!;
+                var yeni = Satir(tablo, sonuc)!;
                 if (Davranis.KaydetSonralar.TryGetValue(tablo, out var sonralar))
                     foreach (var sonra in sonralar) sonra(yeni, eski, this, kl);
                 if (secenek.Denetim) KayitEkle(eski is null ? "ekle" : "guncelle", tablo, sonuc, "");
@@ -151,7 +153,7 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
         return sonuc;
     }
 
-    private static long? Fz(Kimlik kimlik) => kimlik.Kullanici is null ? null : kimlik.KullaniciId;
+    private static long? Olusturan(Kimlik kimlik) => kimlik.Kullanici is null ? null : kimlik.KullaniciId;
 
     /// <summary>Columns declared NOT NULL without a default must be filled.</summary>
     private void Dogrula(string tablo, Kayit k) {
@@ -174,7 +176,7 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
             if (mevcut.Contains(kalem.Id)) { Db.Guncelle(kt, s, kalem.Id); kalan.Add(kalem.Id); }
             else {
                 s["olusturma"] = Tr.Simdi();
-                s["olusturan_id"] = Fz(Kimlik);
+                s["olusturan_id"] = Olusturan(Kimlik);
                 kalem["id"] = Db.Ekle(kt, s);
             }
         }
@@ -193,7 +195,7 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
     /// <summary>Deletes a record: SilOnce hooks may refuse with a Hata; SilSonra gets the deleted row.</summary>
     public void Sil(string tablo, long id) {
         Db.Islem(() => {
-            var k = Db.Satir($"SELECT * FROM {Db.Q(tablo)} WHERE `id` = ?", id) ?? throw new Hata("Kayıt bulunamadı.");
+            var k = Satir(tablo, id) ?? throw new Hata("Kayıt bulunamadı.");
             if (Davranis.SilOnceler.TryGetValue(tablo, out var onceler)) foreach (var once in onceler) once(k, this);
             Db.SilId(tablo, id);
             if (Davranis.SilSonralar.TryGetValue(tablo, out var sonralar)) foreach (var sonra in sonralar) sonra(k, this);
@@ -202,12 +204,12 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
     }
 
     public void KayitEkle(string islem, string tablo, long id, string aciklama)
-        => Db.Ekle("islem_kaydi", new Kayit { ["zaman"] = Tr.Simdi(), ["kullanici_id"] = Fz(Kimlik), ["islem"] = islem, ["tablo"] = tablo, ["kayit_id"] = id, ["aciklama"] = aciklama });
+        => Db.Ekle("islem_kaydi", new Kayit { ["zaman"] = Tr.Simdi(), ["kullanici_id"] = Olusturan(Kimlik), ["islem"] = islem, ["tablo"] = tablo, ["kayit_id"] = id, ["aciklama"] = aciklama });
 
     /// <summary>Display name of a record: its number or code and its name.</summary>
     public string GorunumAdi(string tablo, long id) {
         if (id == 0) return "";
-        var k = Db.Satir($"SELECT * FROM {Db.Q(tablo)} WHERE `id` = ?", id);
+        var k = Satir(tablo, id);
         if (k is null) return "#" + id;
         var parcalar = new[] { "lot_no", "no", "kod", "parti_no" }.Select(k.MetinVeyaNull).Where(x => x != null).Take(1)
             .Concat(new[] { "unvan", "ad", "baslik" }.Select(k.MetinVeyaNull).Where(x => x != null).Take(1)).ToList();
