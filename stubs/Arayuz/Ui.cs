@@ -226,7 +226,7 @@ public static class Ui {
     public static Border SecimRozeti(Uygulama app, string tablo, string alan, object? deger) {
         if (Cevir.NullVeyaBos(deger)) return Rozet("—", "gri");
         var s = app.Secenekler(tablo, alan).FirstOrDefault(x => x.Deger == Cevir.Metin(deger));
-        return Rozet(app.Goster(tablo, alan, deger), s.Renk ?? "gri");
+        return Rozet(s.Ad ?? Cevir.Metin(deger), s.Renk ?? "gri");
     }
 
     public static Border Uyari(string metin, string tur) {
