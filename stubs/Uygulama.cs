@@ -36,8 +36,10 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
 
     // ------------------------------------------------------------------ schema
 
-    public IReadOnlyList<(string Ad, string Tur)> Kolonlar(string tablo)
-        => Db.Satirlar("SELECT name, type FROM pragma_table_info(?)", tablo).Select(k => (k.Metin("name"), k.Metin("type").ToUpperInvariant())).ToList();
+    /// <summary>The table's columns with their types; Hesaplanan marks a generated column, which no form writes.</summary>
+    public IReadOnlyList<(string Ad, string Tur, bool Hesaplanan)> Kolonlar(string tablo)
+        => Db.Satirlar("SELECT name, type, hidden FROM pragma_table_xinfo(?)", tablo)
+            .Select(k => (k.Metin("name"), k.Metin("type").ToUpperInvariant(), k.Tam("hidden") > 0)).ToList();
 
     public string? KalemTablosu(string tablo) => kalemTablolari.FirstOrDefault(x => x.Value.Ebeveyn == tablo).Key;
 
@@ -183,10 +185,11 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
         foreach (var m in mevcut.Where(m => !kalan.Contains(m))) Db.SilId(kt, m);
     }
 
-    /// <summary>The next record number of a table: a prefix, the year and a running number.</summary>
+    /// <summary>The next record number of a table: a prefix of its own (a one-word table's first three letters, else the words' initials), the year and a running number.</summary>
     private string Numara(string tablo, string alan) {
         string onek = alan == "parti_no" ? "B-" + Saat.Bugun.ToString("yyyyMM", Inv) + "-"
-            : string.Concat(tablo.Split('_').Select(p => char.ToUpperInvariant(p[0]))) + (alan == "no" ? "-" + Saat.Bugun.Year + "-" : "-");
+            : (tablo.Contains('_') ? string.Concat(tablo.Split('_').Select(p => char.ToUpperInvariant(p[0]))) : tablo[..Math.Min(3, tablo.Length)].ToUpperInvariant())
+              + (alan == "no" ? "-" + Saat.Bugun.Year + "-" : "-");
         long n = Say(tablo, new Kosul { [alan + " like"] = onek + "%" }) + 1;
         while (Say(tablo, new Kosul { [alan] = onek + n.ToString("000", Inv) }) > 0) n++;
         return onek + n.ToString("000", Inv);

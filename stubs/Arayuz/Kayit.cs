@@ -46,7 +46,7 @@ internal static class KayitGorunumu {
     }
 }
 
-/// <summary>The edit form of a record, also the new-record form: one field per column, a grid for the lines.</summary>
+/// <summary>The edit form of a record, also the new-record form: one field per column (computed ones read-only), a grid for the lines.</summary>
 internal static class DuzenlemeFormu {
     private static readonly string[] UzunAlanlar = { "not", "aciklama", "talimat", "liste", "uyari", "gerekce", "olcum", "adres", "ozet" };
 
@@ -56,11 +56,15 @@ internal static class DuzenlemeFormu {
         if (varsayilan != null) foreach (var (a, v) in varsayilan) k[a] = v;
         var okuyucular = new List<(string Ad, Func<object?> Oku)>();
         var alanlar = new List<(UIElement, AlanGenisligi)>();
-        foreach (var (ad, tur) in app.Kolonlar(tablo)) {
+        foreach (var (ad, tur, hesaplanan) in app.Kolonlar(tablo)) {
             if (Pencere.Gizli(ad)) continue;
             string etiket = Pencere.Baslik(ad);
             object? v = k[ad];
-            if (Secenekleri(app, tablo, ad, v) is { } secenekler) {
+            if (hesaplanan) {
+                var h = Ui.Metin(etiket, Pencere.Deger(app, tablo, ad, v, false) as string);
+                h.Kutu.IsReadOnly = true;
+                alanlar.Add((h, AlanGenisligi.Yarim));
+            } else if (Secenekleri(app, tablo, ad, v) is { } secenekler) {
                 var s = Ui.Secim(etiket, secenekler, Cevir.NullVeyaBos(v) ? null : Cevir.Metin(v), "—", secenekler.Count > 20);
                 okuyucular.Add((ad, () => Donustur(s.SeciliDeger, tur)));
                 alanlar.Add((s, AlanGenisligi.Yarim));
@@ -79,7 +83,7 @@ internal static class DuzenlemeFormu {
 
         // The lines: a grid over a table of texts, kept with their ids so Kaydet updates, adds and removes them.
         string? kt = app.KalemTablosu(tablo);
-        var kk = kt == null ? new List<(string Ad, string Tur)>() : app.Kolonlar(kt).Where(c => !Pencere.Gizli(c.Ad) && c.Ad != tablo + "_id").ToList();
+        var kk = kt == null ? new List<(string Ad, string Tur, bool Hesaplanan)>() : app.Kolonlar(kt).Where(c => !Pencere.Gizli(c.Ad) && c.Ad != tablo + "_id").ToList();
         DataTable? dt = null;
         DataGrid? grid = null;
         if (kt != null) {
@@ -93,7 +97,7 @@ internal static class DuzenlemeFormu {
             foreach (var c in kk)
                 grid.Columns.Add(Secenekleri(app, kt, c.Ad, null) is { } s
                     ? new DataGridComboBoxColumn { Header = Pencere.Baslik(c.Ad), ItemsSource = s, SelectedValuePath = "Deger", DisplayMemberPath = "Ad", SelectedValueBinding = new Binding(c.Ad) }
-                    : new DataGridTextColumn { Header = Pencere.Baslik(c.Ad), Binding = new Binding(c.Ad) });
+                    : new DataGridTextColumn { Header = Pencere.Baslik(c.Ad), Binding = new Binding(c.Ad), IsReadOnly = c.Hesaplanan });
             alanlar.Add((Ui.Dikey(4, Ui.Yazi("Satırlar (silmek için satırı seçip Delete'e basın)", true, 12), grid), AlanGenisligi.Tam));
         }
 
@@ -110,7 +114,7 @@ internal static class DuzenlemeFormu {
             var kalemler = dt?.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted).Select(r => {
                 var x = new Kayit();
                 if (r["id"] is string rid && rid.Length > 0) x["id"] = Cevir.Tam(rid);
-                foreach (var c in kk) x[c.Ad] = Donustur(r[c.Ad] as string, c.Tur);
+                foreach (var c in kk.Where(c => !c.Hesaplanan)) x[c.Ad] = Donustur(r[c.Ad] as string, c.Tur);
                 return x;
             }).ToList();
             try { sonuc = app.Kaydet(tablo, veri, id, kalemler); }

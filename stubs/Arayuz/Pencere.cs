@@ -190,9 +190,10 @@ internal static class Pencere {
         return v is decimal or double ? Tr.SayiKisa(v, 4) : Cevir.Metin(v);
     }
 
-    /// <summary>Rows as a table: the first stored columns and the Sanal values; a click opens the record.</summary>
+    /// <summary>Rows as a table: the first stored columns, the computed ones and the Sanal values; a click opens the record.</summary>
     internal static TabloGorunumu KayitTablosu(Uygulama app, string tablo, List<Kayit> satirlar, bool renkli) {
-        var alanlar = app.Kolonlar(tablo).Select(k => k.Ad).Where(a => !Gizli(a)).Take(8)
+        var kolonlar = app.Kolonlar(tablo);
+        var alanlar = kolonlar.Where(k => !k.Hesaplanan && !Gizli(k.Ad)).Take(8).Concat(kolonlar.Where(k => k.Hesaplanan)).Select(k => k.Ad)
             .Concat(app.Davranis.Sanallar.TryGetValue(tablo, out var l) ? l.Select(x => x.Alan) : Enumerable.Empty<string>()).ToList();
         var secimli = alanlar.ToDictionary(a => a, a => app.Secenekler(tablo, a).Count > 0);
         var renk = renkli && app.Davranis.SatirRenkleri.TryGetValue(tablo, out var r) ? r : null;

@@ -150,7 +150,7 @@ public static class Ui {
     /// <summary>Two lines; altFirca is a brush resource key for the second line.</summary>
     public static UIElement IkiSatir(string ust, string? alt, bool kalin = false, string? altFirca = null) {
         var a = alt == null ? null : Yazi(alt, altFirca == null, 11.5);
-        if (altFirca != null) a!.SetResourceReference(TextBlock.ForegroundProperty, altFirca);
+        if (a != null && altFirca != null) a.SetResourceReference(TextBlock.ForegroundProperty, altFirca);
         return Dikey(1, Yazi(ust, false, 13, kalin), a);
     }
 
