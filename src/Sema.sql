@@ -300,3 +300,71 @@ INSERT INTO secim VALUES
 ('sikayet','ciddiyet','yuksek','Yüksek','turuncu',3), ('sikayet','ciddiyet','ciddi','Ciddi','kirmizi',4),
 ('sikayet','durum','acik','Açık','sari',1), ('sikayet','durum','inceleniyor','İnceleniyor','sari',2),
 ('sikayet','durum','capa','CAPA','turuncu',3), ('sikayet','durum','kapandi','Kapandı','gri',4);
+
+INSERT INTO secim VALUES
+('kullanici','rol','yonetici','Yönetici','mor',1), ('kullanici','rol','teknik_sorumlu','Teknik sorumlu',NULL,2),
+('kullanici','rol','arge','Ar-Ge',NULL,3), ('kullanici','rol','kalite','Kalite',NULL,4), ('kullanici','rol','uretim','Üretim',NULL,5),
+('kullanici','rol','depo','Depo',NULL,6), ('kullanici','rol','satis','Satış',NULL,7);
+
+-- Alan türleri (form ve görünümler): 'tarih' = 'yyyy-MM-dd', 'zaman' = 'yyyy-MM-dd HH:mm:ss'; başka bir değer bağın
+-- gittiği tablodur ('kullanici' = kullanıcılar). "<tablo>_id" adlı bağlar burada yazılmadan tanınır.
+CREATE TABLE alan_turu (tablo TEXT, alan TEXT, tur TEXT);
+
+INSERT INTO alan_turu VALUES
+('malzeme','tedarikci_id','cari'), ('lot','tedarikci_id','cari'), ('lot','sahip_cari_id','cari'), ('urun','marka_sahibi_id','cari'),
+('urun','sorumlu_kisi_id','cari'), ('urun_dosyasi','sorumlu_kisi_id','cari'), ('urun_dosyasi','guvenlilik_degerlendirici_id','cari'),
+('kalite_analiz','dis_laboratuvar_id','cari'), ('uretim_emri','kazan_id','ekipman'), ('uretim_emri','terazi_id','ekipman'),
+('dolum_emri','dolum_hatti_id','ekipman'), ('uretim_emri','bulk_lot_id','lot'), ('dolum_emri','bulk_lot_id','lot'),
+('dolum_emri','mamul_lot_id','lot'), ('gmp_kayit','ilgili_lot_id','lot'), ('urun','aktif_formul_id','formul'),
+('formul','onceki_versiyon_id','formul'), ('gmp_kayit','ilgili_formul_id','formul'), ('formul','degisiklik_kaydi_id','gmp_kayit'),
+('uretim_emri','sapma_kaydi_id','gmp_kayit'), ('sikayet','capa_id','gmp_kayit'), ('gmp_kayit','ilgili_emir_id','uretim_emri'),
+('ekipman','son_urun_id','urun'),
+('uretim_emri','operator','kullanici'), ('dolum_emri','operator','kullanici'), ('uretim_tartim','tartan','kullanici'),
+('uretim_tartim','kontrol_eden','kullanici'), ('formul','hazirlayan','kullanici'), ('formul','onaylayan','kullanici'),
+('siparis','onaylayan','kullanici'), ('gmp_kayit','onaylayan','kullanici'), ('lot','serbest_birakan','kullanici'),
+('gmp_kayit','sorumlu','kullanici'), ('sikayet','sorumlu','kullanici'), ('kalite_analiz','karar_veren','kullanici'),
+('kalite_analiz','analist','kullanici');
+
+INSERT INTO alan_turu VALUES
+('cari','fason_sozlesme_bitis','tarih'), ('urun','uts_bildirim_tarihi','tarih'), ('formul','onay_tarihi','tarih'),
+('formul','mevzuat_tarihi','zaman'), ('lot','kabul_tarihi','tarih'), ('lot','skt','tarih'), ('lot','retest_tarihi','tarih'),
+('lot','gecerlilik_tarihi','tarih'), ('lot','sahit_saklama_bitis','tarih'), ('lot','serbest_birakma_zamani','zaman'),
+('lot_hareket','tarih_saat','zaman'), ('ekipman','son_kalibrasyon','tarih'), ('ekipman','sonraki_kalibrasyon','tarih'),
+('ekipman','son_temizlik','zaman'), ('ekipman','temizlik_gecerlilik','zaman'), ('gmp_kayit','tarih_saat','zaman'),
+('gmp_kayit','termin','tarih'), ('gmp_kayit','sonraki_tarih','tarih'), ('gmp_kayit','onay_zamani','zaman'),
+('uretim_emri','planlanan_tarih','tarih'), ('uretim_emri','baslama_zamani','zaman'), ('uretim_emri','bitis_zamani','zaman'),
+('uretim_tartim','tartim_zamani','zaman'), ('dolum_emri','dolum_tarihi','tarih'), ('dolum_emri','baslama_zamani','zaman'),
+('kalite_analiz','numune_tarihi','tarih'), ('kalite_analiz','analiz_tarihi','tarih'), ('kalite_analiz','karar_zamani','zaman'),
+('kalite_analiz','stabilite_baslangic','tarih'), ('kalite_analiz','sonraki_kontrol','tarih'),
+('kalite_analiz_kalem','planlanan_tarih','tarih'), ('urun_dosyasi','son_gozden_gecirme','tarih'),
+('urun_dosyasi','sonraki_gozden_gecirme','tarih'), ('urun_dosyasi','uts_bildirim_tarihi','tarih'),
+('urun_dosyasi','guvenlilik_rapor_tarihi','tarih'), ('urun_dosyasi_belge','belge_tarihi','tarih'),
+('urun_dosyasi_belge','gecerlilik_tarihi','tarih'), ('siparis','tarih','tarih'), ('siparis','termin_tarihi','tarih'),
+('siparis','teklif_gecerlilik','tarih'), ('sevkiyat','sevk_tarihi','tarih'), ('sikayet','ogrenme_tarihi','tarih'),
+('sikayet','kapanis_tarihi','tarih'), ('sikayet','titck_son_tarih','tarih'), ('sikayet','titck_bildirim_tarihi','tarih');
+
+-- Ayarlar ekranının anahtarları: programın okuduğu varsayılan ve ne işe yaradığı (değerler "ayar" tablosunda).
+CREATE TABLE ayar_tanimi (anahtar TEXT, varsayilan TEXT, aciklama TEXT);
+
+INSERT INTO ayar_tanimi VALUES
+('firma_adi','','Firma adı: pencere başlığı ve belgeler'),
+('kur_usd','1','USD kuru (TL): USD fiyatlı malzemeler maliyete bu kurla çevrilir'),
+('kur_eur','1','EUR kuru (TL): EUR fiyatlı malzemeler maliyete bu kurla çevrilir'),
+('dakika_maliyeti','9.5','İşçilik dakika maliyeti (TL)'),
+('genel_gider_yuzde','15','Genel gider payı (üretim maliyetinin %)'),
+('min_kar_yuzde','20','Asgari kâr marjı %: altındaki teklif yönetici onayı ister'),
+('bulk_kayip_yuzde','2','Bulk üretim kaybı % (maliyet ve malzeme ihtiyacı)'),
+('dolum_kayip_yuzde','1.5','Dolum kaybı % (gereken bulk, maliyet ve malzeme ihtiyacı)'),
+('min_verim_yuzde','97','Asgari üretim verimi %: altında sapma uyarısı'),
+('max_fazla_dolum_yuzde','3','Ortalama netin Qn''yi aşabileceği en çok %: üstü aşırı dolum'),
+('net_miktar_kabul','1','℮ kontrolünde kabul edilen T1 hatalı ambalaj sayısı'),
+('sahit_adet','2','Mamul lotunda ayrılacak şahit numune adedi'),
+('bulk_bekleme_gun','30','Bulk lotun dolumu bekleyebileceği gün'),
+('min_kalan_omur_gun','90','Hammadde kabulünde asgari kalan raf ömrü (gün)'),
+('stabilite_ph_sapma','0.5','Stabilitede izin verilen pH sapması (birim)'),
+('stabilite_visk_sapma_yuzde','20','Stabilitede izin verilen viskozite sapması %'),
+('cie_bildirim_gun','20','Ciddi istenmeyen etkinin TİTCK''ya bildirim süresi (gün)'),
+('ubd_gozden_gecirme_ay','12','Ürün bilgi dosyasının gözden geçirme aralığı (ay)'),
+('mock_recall_hedef_dk','240','Geri çağırma tatbikatının hedef süresi (dakika)'),
+('uts_kilit_engelle','1','1: ÜTS''ye bildirilmemiş ürün sevk edilmez; 0: gerekçeyle sevk edilir'),
+('uts_verme_takip','1','1: sevk edilen ürünün ÜTS verme bildirimi izlenir');

@@ -73,8 +73,9 @@ public static class Tr {
     public static string TarihBicim(object? tarih) => Cevir.Tarih(tarih)?.ToString("dd.MM.yyyy", Inv) ?? Cevir.Metin(tarih);
     public static string TarihSaatBicim(object? tarih) => Cevir.Tarih(tarih)?.ToString("dd.MM.yyyy HH:mm", Inv) ?? Cevir.Metin(tarih);
 
+    /// <summary>Reads a stored date or a typed one ("05.03.2026", "05.03.2026 10:00"); null when it is not a date.</summary>
     public static DateTime? TarihCoz(string? metin)
-        => Cevir.Tarih(metin) ?? (DateTime.TryParseExact(metin?.Trim(), new[] { "dd.MM.yyyy", "d.M.yyyy" }, Inv, DateTimeStyles.None, out var d) ? d : null);
+        => Cevir.Tarih(metin) ?? (DateTime.TryParseExact(metin?.Trim(), new[] { "dd.MM.yyyy", "d.M.yyyy", "d.M.yyyy H:mm", "d.M.yyyy H:mm:ss" }, Inv, DateTimeStyles.None, out var d) ? d : null);
 
     /// <summary>At most <paramref name="basamak"/> decimals, trailing zeros dropped, decimal comma.</summary>
     public static string SayiKisa(object? deger, int basamak)

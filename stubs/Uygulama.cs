@@ -11,10 +11,11 @@ public class Uygulama {
 CREATE TABLE IF NOT EXISTS kullanici (id INTEGER PRIMARY KEY AUTOINCREMENT, ad TEXT, eposta TEXT UNIQUE, sifre TEXT, rol TEXT, yonetici INTEGER DEFAULT 0, aktif INTEGER DEFAULT 1);
 CREATE TABLE IF NOT EXISTS ayar (anahtar TEXT PRIMARY KEY, deger TEXT);
 CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, zaman TEXT, kullanici_id INTEGER, islem TEXT, tablo TEXT, kayit_id INTEGER, aciklama TEXT);";
-    private static readonly string[] CerceveTablolari = { "kullanici", "ayar", "islem_kaydi", "secim", "sqlite_sequence" };
+    private static readonly string[] CerceveTablolari = { "kullanici", "ayar", "islem_kaydi", "secim", "alan_turu", "ayar_tanimi", "sqlite_sequence" };
     private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
     private readonly Dictionary<string, (string Ebeveyn, string Alan)> kalemTablolari = new();
+    private readonly Dictionary<(string, string), string> alanTurleri = new();
     private int sessiz;
 
     public Uygulama(string veritabaniYolu, string sema) {
@@ -25,6 +26,7 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
         foreach (var t in Tablolar)
             foreach (var fk in Db.Satirlar("SELECT `table`, `from` FROM pragma_foreign_key_list(?) WHERE on_delete = 'CASCADE'", t))
                 kalemTablolari[t] = (fk.Metin("table"), fk.Metin("from"));
+        foreach (var a in Db.Satirlar("SELECT tablo, alan, tur FROM alan_turu")) alanTurleri[(a.Metin("tablo"), a.Metin("alan"))] = a.Metin("tur");
     }
 
     public Veritabani Db { get; }
@@ -36,10 +38,19 @@ CREATE TABLE IF NOT EXISTS islem_kaydi (id INTEGER PRIMARY KEY AUTOINCREMENT, za
 
     // ------------------------------------------------------------------ schema
 
-    /// <summary>The table's columns with their types; Hesaplanan marks a generated column, which no form writes.</summary>
+    /// <summary>
+    /// The table's columns with their types, "TARIH" or "ZAMAN" where the schema's alan_turu declares a date or a date
+    /// and time; Hesaplanan marks a generated column, which no form writes.
+    /// </summary>
     public IReadOnlyList<(string Ad, string Tur, bool Hesaplanan)> Kolonlar(string tablo)
-        => Db.Satirlar("SELECT name, type, hidden FROM pragma_table_xinfo(?)", tablo)
-            .Select(k => (k.Metin("name"), k.Metin("type").ToUpperInvariant(), k.Tam("hidden") > 0)).ToList();
+        => Db.Satirlar("SELECT name, type, hidden FROM pragma_table_xinfo(?)", tablo).Select(k => (k.Metin("name"),
+            alanTurleri.GetValueOrDefault((tablo, k.Metin("name"))) is { } t && t is "tarih" or "zaman" ? t.ToUpperInvariant() : k.Metin("type").ToUpperInvariant(),
+            k.Tam("hidden") > 0)).ToList();
+
+    /// <summary>The table a link column points at: the one alan_turu declares ("kullanici": the users), else the one an "x_id" names.</summary>
+    public string? BagliTablo(string tablo, string alan)
+        => alanTurleri.TryGetValue((tablo, alan), out var t) ? (t is "tarih" or "zaman" ? null : t)
+            : alan.EndsWith("_id", StringComparison.Ordinal) && Tablolar.Contains(alan[..^3]) ? alan[..^3] : null;
 
     public string? KalemTablosu(string tablo) => kalemTablolari.FirstOrDefault(x => x.Value.Ebeveyn == tablo).Key;
 

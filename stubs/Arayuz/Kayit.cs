@@ -66,12 +66,12 @@ internal static class DuzenlemeFormu {
                 alanlar.Add((h, AlanGenisligi.Yarim));
             } else if (Secenekleri(app, tablo, ad, v) is { } secenekler) {
                 var s = Ui.Secim(etiket, secenekler, Cevir.NullVeyaBos(v) ? null : Cevir.Metin(v), "—", secenekler.Count > 20);
-                okuyucular.Add((ad, () => Donustur(s.SeciliDeger, tur)));
+                okuyucular.Add((ad, () => Donustur(s.SeciliDeger, tur, etiket)));
                 alanlar.Add((s, AlanGenisligi.Yarim));
-            } else if (tur is "TEXT" or "") {
+            } else if (tur is "TEXT" or "" or "TARIH" or "ZAMAN") {
                 bool uzun = UzunAlanlar.Any(ad.Contains);
-                var m = uzun ? Ui.UzunMetin(etiket, Cevir.Metin(v)) : Ui.Metin(etiket, Cevir.Metin(v));
-                okuyucular.Add((ad, () => m.Deger is { Length: > 0 } d ? d : null));
+                var m = uzun ? Ui.UzunMetin(etiket, Cevir.Metin(v)) : Ui.Metin(etiket, Cevir.Metin(v), tur == "TARIH" ? "gg.aa.yyyy" : tur == "ZAMAN" ? "gg.aa.yyyy ss:dd" : null);
+                okuyucular.Add((ad, () => tur is "TARIH" or "ZAMAN" ? Donustur(m.Deger, tur, etiket) : m.Deger is { Length: > 0 } d ? d : null));
                 alanlar.Add((m, uzun ? AlanGenisligi.Tam : AlanGenisligi.Yarim));
             } else {
                 var n = Ui.Sayi(etiket, Cevir.NullVeyaBos(v) ? null : Cevir.Ondalik(v), tur == "INTEGER" ? 0 : 6);
@@ -110,15 +110,16 @@ internal static class DuzenlemeFormu {
             grid?.CommitEdit(DataGridEditingUnit.Row, true);
             var veri = new Kayit();
             if (varsayilan != null) foreach (var (a, v) in varsayilan) veri[a] = v;
-            foreach (var (a, oku) in okuyucular) veri[a] = oku();
-            var kalemler = dt?.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted).Select(r => {
-                var x = new Kayit();
-                if (r["id"] is string rid && rid.Length > 0) x["id"] = Cevir.Tam(rid);
-                foreach (var c in kk.Where(c => !c.Hesaplanan)) x[c.Ad] = Donustur(r[c.Ad] as string, c.Tur);
-                return x;
-            }).ToList();
-            try { sonuc = app.Kaydet(tablo, veri, id, kalemler); }
-            catch (Exception e) when (e is Hata or DogrulamaHatasi) {
+            try {
+                foreach (var (a, oku) in okuyucular) veri[a] = oku();
+                var kalemler = dt?.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted).Select(r => {
+                    var x = new Kayit();
+                    if (r["id"] is string rid && rid.Length > 0) x["id"] = Cevir.Tam(rid);
+                    foreach (var c in kk.Where(c => !c.Hesaplanan)) x[c.Ad] = Donustur(r[c.Ad] as string, c.Tur, Pencere.Baslik(c.Ad));
+                    return x;
+                }).ToList();
+                sonuc = app.Kaydet(tablo, veri, id, kalemler);
+            } catch (Exception e) when (e is Hata or DogrulamaHatasi) {
                 ((TextBlock)hata.Child).Text = Gezgin.HataMetni(e);
                 hata.Visibility = Visibility.Visible;
                 return;
@@ -136,21 +137,22 @@ internal static class DuzenlemeFormu {
         return w.ShowDialog() == true ? sonuc : null;
     }
 
-    /// <summary>A field's options: the schema's choice list, or the records of the table an "x_id" field names.</summary>
+    /// <summary>A field's options: the schema's choice list, or the records (or users) a link column points at.</summary>
     private static List<SecimOgesi>? Secenekleri(Uygulama app, string tablo, string alan, object? deger) {
         var s = app.Secenekler(tablo, alan);
         if (s.Count > 0) return s.Select(x => new SecimOgesi(x.Deger, x.Ad)).ToList();
-        string hedef = alan.EndsWith("_id", StringComparison.Ordinal) ? alan[..^3] : "";
-        if (!app.Tablolar.Contains(hedef)) return null;
-        var idler = app.Db.KolonTam($"SELECT `id` FROM {app.Db.Q(hedef)} ORDER BY `id` DESC LIMIT 1000");
+        if (app.BagliTablo(tablo, alan) is not { } hedef) return null;
+        var idler = hedef == "kullanici" ? app.Kullanicilar(false).Keys.ToList() : app.Db.KolonTam($"SELECT `id` FROM {app.Db.Q(hedef)} ORDER BY `id` DESC LIMIT 1000");
         if (Cevir.Tam(deger) is var mevcut and not 0 && !idler.Contains(mevcut)) idler.Add(mevcut);
-        return idler.Select(i => new SecimOgesi(i.ToString(CultureInfo.InvariantCulture), app.GorunumAdi(hedef, i))).ToList();
+        return idler.Select(i => new SecimOgesi(i.ToString(CultureInfo.InvariantCulture), Pencere.Ad(app, hedef, i))).ToList();
     }
 
     /// <summary>A line value as the grid shows it (decimal comma).</summary>
     private static string Yaz(object? v) => v is decimal or double ? Ui.SayiYaz(Cevir.Ondalik(v), 6) : Cevir.Metin(v);
 
-    /// <summary>An entered text as the column's type; empty is null.</summary>
-    private static object? Donustur(string? s, string tur) => string.IsNullOrWhiteSpace(s) ? null
+    /// <summary>An entered text as the column's type; empty is null; a date that cannot be read is refused.</summary>
+    private static object? Donustur(string? s, string tur, string etiket) => string.IsNullOrWhiteSpace(s) ? null
+        : tur is "TARIH" or "ZAMAN" ? Tr.TarihCoz(s)?.ToString(tur == "TARIH" ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+            ?? throw new Hata(etiket + ": tarih okunamadı (gg.aa.yyyy" + (tur == "ZAMAN" ? " ss:dd" : "") + ").")
         : tur is "TEXT" or "" ? s : Tr.SayiCoz(s) is decimal d ? (tur == "INTEGER" ? (long)Math.Round(d) : d) : null;
 }

@@ -181,12 +181,15 @@ internal static class Pencere {
     /// <summary>The id and the audit stamps, which no form edits.</summary>
     internal static bool Gizli(string alan) => alan is "id" or "olusturma" or "guncelleme" or "olusturan_id";
 
-    /// <summary>A stored value for display: a choice badge, a link to the record an "x_id" names, a number or text.</summary>
+    /// <summary>A record's or a user's display name.</summary>
+    internal static string Ad(Uygulama app, string tablo, long id) => tablo == "kullanici" ? app.KullaniciAdi(id) : app.GorunumAdi(tablo, id);
+
+    /// <summary>A stored value for display: a choice badge, a link's record (or user) name, a number or text.</summary>
     internal static object Deger(Uygulama app, string tablo, string alan, object? v, bool secimli) {
         if (Cevir.NullVeyaBos(v)) return "—";
         if (secimli) return Ui.SecimRozeti(app, tablo, alan, v);
-        string hedef = alan.EndsWith("_id", StringComparison.Ordinal) ? alan[..^3] : "";
-        if (app.Tablolar.Contains(hedef) && Cevir.Tam(v) is var id and not 0) return Ui.Baglanti(app.GorunumAdi(hedef, id), () => Gezgin.Ac(hedef, id));
+        if (app.BagliTablo(tablo, alan) is { } hedef && Cevir.Tam(v) is var id and not 0)
+            return hedef == "kullanici" ? Ad(app, hedef, id) : Ui.Baglanti(Ad(app, hedef, id), () => Gezgin.Ac(hedef, id));
         return v is decimal or double ? Tr.SayiKisa(v, 4) : Cevir.Metin(v);
     }
 
@@ -249,6 +252,12 @@ internal sealed class AnaPencere : Window {
         foreach (var r in app.Davranis.Raporlar.Keys) Bag(Pencere.Baslik(r), null, () => RaporAc(r));
         Grup("Kayıtlar");
         foreach (var t in app.Tablolar) Bag(Pencere.Baslik(t), null, () => Liste(t));
+        Grup("Yönetim");
+        if (app.Kimlik.Yonetici) {
+            Bag("Kullanıcılar", "kullanicilar", () => Yonet("Kullanıcılar", Yonetim.Kullanicilar));
+            Bag("Ayarlar", "alet", () => Yonet("Ayarlar", Yonetim.Ayarlar));
+        }
+        Bag("İşlem kaydı", "liste", () => Yonet("İşlem kaydı", Yonetim.IslemKaydi));
 
         var sol = new ScrollViewer { Content = nav, Width = 250, Padding = new Thickness(12), Background = Brushes.White,
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
@@ -276,6 +285,8 @@ internal sealed class AnaPencere : Window {
     }
 
     private void RaporAc(string ad) => sahne.Goster(Pencere.Baslik(ad), null, 0, sahne.Sayfa(app, app.Davranis.Raporlar[ad], new()));
+
+    private void Yonet(string baslik, Func<Uygulama, SayfaIcerigi> ciz) => sahne.Goster(baslik, null, 0, () => ciz(app));
 
     private void Liste(string tablo) => sahne.Goster(Pencere.Baslik(tablo), tablo, 0, () => Pencere.Liste(app, tablo));
 
