@@ -189,7 +189,7 @@ internal static class Pencere {
         if (Cevir.NullVeyaBos(v)) return "—";
         if (secimli) return Ui.SecimRozeti(app, tablo, alan, v);
         if (app.BagliTablo(tablo, alan) is { } hedef && Cevir.Tam(v) is var id and not 0)
-            return hedef == "kullanici" ? Ad(app, hedef, id) : Ui.Baglanti(Ad(app, hedef, id), () => Gezgin.Ac(hedef, id));
+            return hedef == "kullanici" ? app.KullaniciAdi(id) : Ui.Baglanti(Ad(app, hedef, id), () => Gezgin.Ac(hedef, id));
         return v is decimal or double ? Tr.SayiKisa(v, 4) : Cevir.Metin(v);
     }
 
