@@ -301,17 +301,18 @@ public static partial class Fz
         {
             var kalem = kalemRows[i];
             var birim = Yuvarla(i < hesap.Birimler.Count ? hesap.Birimler[i] : 0m, 4);
-            // Lines whose cost differs by at most 0.0001 and already have an amount are not
-            // rewritten.
-            if (Math.Abs(kalem.Ondalik("birim_maliyet") - birim) <= 0.0001m && kalem["maliyet_tutar"] != null)
+            var tutar = Yuvarla(birim * kalem.Ondalik("adet"), 2);
+            var kar = birim > 0 ? Yuvarla((kalem.Ondalik("birim_fiyat") / birim - 1) * 100, 2) : 0m;
+            // Lines whose cost differs by at most 0.0001 and whose stored amount and margin already
+            // match are not rewritten.
+            if (Math.Abs(kalem.Ondalik("birim_maliyet") - birim) <= 0.0001m && kalem["maliyet_tutar"] != null
+                && kalem.Ondalik("maliyet_tutar") == tutar && kalem.Ondalik("kar_yuzde") == kar)
                 continue;
             Guncelle(app, "siparis_kalem", new Kayit
             {
                 ["birim_maliyet"] = birim,
-                ["maliyet_tutar"] = Yuvarla(birim * kalem.Ondalik("adet"), 2),
-                ["kar_yuzde"] = birim > 0
-                    ? Yuvarla((kalem.Ondalik("birim_fiyat") / birim - 1) * 100, 2)
-                    : 0m,
+                ["maliyet_tutar"] = tutar,
+                ["kar_yuzde"] = kar,
             }, kalem.Id);
         }
         // Runs after costing, so shipped and remaining quantities are refreshed on every save.

@@ -385,7 +385,7 @@ public static partial class Fz
         var id = k.Id;
         if (eski == null)
         {
-            HareketYaz(app, id, "giris", k.Ondalik("giris_miktari"), "lot", id, "Lot açılışı (" + SecimAdi(app, "lot", "lot_turu", k["lot_turu"]) + ")", Gun(k["kabul_tarihi"]) + " 08:00:00");
+            HareketYaz(app, id, "giris", k.Ondalik("giris_miktari"), "lot", id, "Lot açılışı (" + SecimAdi(app, "lot", "lot_turu", k["lot_turu"]) + ")", k.Bos("kabul_tarihi") ? null : Gun(k["kabul_tarihi"]) + " 08:00:00");
             if (k.Metin("lot_turu") is "hammadde" or "ambalaj") GirisAnaliziAc(app, k);
         }
         else if (Math.Abs(k.Ondalik("giris_miktari") - eski.Ondalik("giris_miktari")) > 0.0005m)

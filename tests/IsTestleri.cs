@@ -176,6 +176,14 @@ public class IsTestleri {
         s = Fz.Satir(app, "siparis", id)!;
         Assert.Equal(Fz.Yuvarla((ara / (Maliyet() + 3000m) - 1) * 100, 2), s.Ondalik("kar_yuzde"));
         Assert.Equal((ara, 1500L), (s.Ondalik("ara_toplam"), s.Tam("toplam_adet")));
+
+        // A line whose quantity and price change, at the same product cost, gets its cost amount and margin anew.
+        var satirlar = app.Kalemler("siparis", id);
+        (satirlar[0]["adet"], satirlar[0]["birim_fiyat"]) = (800L, 55m);
+        app.Kaydet("siparis", new Kayit(), id, satirlar);
+        var k0 = app.Kalemler("siparis", id)[0];
+        decimal birim = k0.Ondalik("birim_maliyet");
+        Assert.Equal((Fz.Yuvarla(birim * 800m, 2), Fz.Yuvarla((55m / birim - 1) * 100, 2)), (k0.Ondalik("maliyet_tutar"), k0.Ondalik("kar_yuzde")));
     }
 
     [Fact]
@@ -203,6 +211,11 @@ public class IsTestleri {
         Assert.Contains(uyarilar, u => u.Contains("%90"));
         Assert.Equal(90m, Fz.Satir(app, "malzeme", m)!.Ondalik("bilesen_toplam"));
         app.BildirimHedefi = null;
+
+        // A lot received without a receipt date opens its stock ledger at the time of saving.
+        long lot = app.Kaydet("lot", new Kayit { ["lot_turu"] = "hammadde", ["malzeme_id"] = m, ["giris_miktari"] = 25m, ["birim"] = "kg" });
+        string acilis = app.Db.DegerMetin("SELECT `tarih_saat` FROM `lot_hareket` WHERE `lot_id` = ? AND `tur` = 'giris'", lot)!;
+        Assert.StartsWith(Tr.Bugun(), acilis);
 
         // An open order whose formula was archived by freezing a newer version can still be cancelled.
         var e = app.Listele("uretim_emri", new Kosul { ["durum"] = "planlandi" }).First();
