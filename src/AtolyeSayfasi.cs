@@ -1,6 +1,5 @@
 using System.Windows;
 using CY.Arayuz;
-using CY.Belge;
 using CY.Veri;
 
 namespace Formuliz;

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-using CY.Belge;
 using CY.Arayuz;
 using CY.Veri;
 

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-using Db = CY.Veri.Veritabani;
 using CY.Veri;
 
 namespace Formuliz;

@@ -1,4 +1,3 @@
-using CY.Belge;
 using CY.Veri;
 
 namespace Formuliz;

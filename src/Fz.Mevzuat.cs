@@ -1,5 +1,3 @@
-using CY.Veri;
-
 namespace Formuliz;
 
 public static partial class Fz

@@ -1,8 +1,5 @@
-using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;
-using Db = CY.Veri.Veritabani;
-using CY.Veri;
 
 namespace Formuliz;
 

@@ -1,7 +1,3 @@
-using System.Collections.Generic;
-using Db = CY.Veri.Veritabani;
-using CY.Veri;
-
 namespace Formuliz;
 
 public static partial class Fz

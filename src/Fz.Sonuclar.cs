@@ -1,10 +1,3 @@
-using System.Collections.Generic;
-using System.Windows;
-using CY;
-using CY.Arayuz;
-using CY.Belge;
-using CY.Veri;
-
 namespace Formuliz
 {
 	public static partial class Fz

@@ -2,7 +2,6 @@ namespace Formuliz;
 
 using System.Collections.Generic;
 using System.Linq;
-using CY.Arayuz;
 using CY.Veri;
 
 /// <summary>Formuliz kütüphanesi</summary>

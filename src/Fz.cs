@@ -1,12 +1,5 @@
-using System;
-using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using System.Text;
-using System.Windows;
-using System.Windows.Controls;
-using CY.Arayuz;
-using CY.Belge;
 using CY.Veri;
 
 namespace Formuliz;

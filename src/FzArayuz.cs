@@ -1,10 +1,6 @@
 using CY.Arayuz;
-using CY.Belge;
 using CY.Veri;
-using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 

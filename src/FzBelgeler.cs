@@ -1,7 +1,5 @@
 using System.Globalization;
 
-using CY.Arayuz;
-
 using CY.Belge;
 
 using CY.Veri;

@@ -1,8 +1,4 @@
 global using static Formuliz.Fz;
-
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using CY.Veri;
 using Veri = CY.Veri;
 

@@ -1,4 +1,3 @@
-using System;
 using CY.Arayuz;
 
 namespace Formuliz {

@@ -1,11 +1,7 @@
-using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
-using System.Linq;
 using CY.Arayuz;
 using CY.Veri;
-using CY.Belge;
 
 // 12 - İzlenebilirlik. Bir lot seç, iki yönde izi çıkar: ileri (lot → parti → mamul → müşteri)
 // ve geri (mamul → bulk → hammadde ve ambalaj lotları).

@@ -1,10 +1,6 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using CY.Arayuz;
-using CY.Belge;
 using CY.Veri;
 
 namespace Formuliz;

@@ -1,5 +1,4 @@
 // Stand-in for the absent CY framework (the sector contract and the start, CY.Arayuz), written from its callers in src/.
-using System.IO;
 using CY.Veri;
 
 namespace CY.Arayuz;

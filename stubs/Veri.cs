@@ -1,7 +1,6 @@
 // Stand-in for the absent CY framework (data core, CY.Veri), written from its callers in src/.
 using System.Collections;
 using System.Globalization;
-using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Data.Sqlite;
 

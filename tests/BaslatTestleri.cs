@@ -1,5 +1,4 @@
 using CY.Arayuz;
-using Formuliz;
 
 namespace Formuliz.Tests;
 

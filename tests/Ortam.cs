@@ -1,6 +1,5 @@
 using CY.Arayuz;
 using CY.Veri;
-using Formuliz;
 
 namespace Formuliz.Tests;
 

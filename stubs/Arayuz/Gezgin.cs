@@ -1,6 +1,5 @@
 // Stand-in for the absent CY framework (page content, navigation, refresh, dialogs and export, CY.Arayuz), written from its callers in src/.
 using System.Diagnostics;
-using System.IO;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;

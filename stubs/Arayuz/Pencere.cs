@@ -1,6 +1,5 @@
 // Stand-in for the absent CY framework (the windows: start, sign-in, main window, screenshots; CY.Arayuz), written from its callers in src/.
 using System.Globalization;
-using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
