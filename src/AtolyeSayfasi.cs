@@ -70,7 +70,7 @@ public static class AtolyeSayfasi
 
         // Holding the "uretim" role grants write access even without an explicit write permission
         // on the table.
-        bool yazabilir = app.Kimlik.Izin(v, "yaz") || app.Kimlik.RolIzinli(new[] { "uretim" });
+        bool yazabilir = app.Kimlik.Izin(v, "yaz") || app.Kimlik.RolIzinli("uretim");
         UIElement[] aksiyonlar =
         {
             Ui.Buton("Açık işler", "hayalet", "geri", () => { b.Parametreler.Clear(); b.Yenile(); }),
@@ -115,7 +115,7 @@ public static class AtolyeSayfasi
                 // message, so the continuation's t.Result never throws. The 4000 passed to Oku is
                 // the read timeout.
                 try { var (okunan, port) = TeraziOkuyucu.Oku(seriPortAyari, 4000); return ((decimal?)okunan, port + " üzerinden okundu: " + Tr.SayiKisa(okunan, 3) + " kg"); }
-                catch (Exception ex) { return ((decimal?)null, ex.Message); }
+                catch (Exception ex) { return (null, ex.Message); }
             }).ContinueWith(t => dugme!.Dispatcher.BeginInvoke(() =>
             {
                 dugme.IsEnabled = true;
@@ -290,7 +290,7 @@ public static class AtolyeSayfasi
                 {
                     // A selected value of 0 means nothing is selected and is stored as null.
                     long lo = Cevir.Tam(g.Lot?.SeciliDeger);
-                    k["lot_id"] = lo != 0 ? (object)lo : null;
+                    k["lot_id"] = lo != 0 ? lo : null;
                     decimal? okunan = g.Kg?.Deger;
                     // The weigher and weigh time are set only when the entered value really
                     // differs from the stored one. Saving again with the same value keeps the
@@ -307,7 +307,7 @@ public static class AtolyeSayfasi
                     if (g.Kontrol != null)
                     {
                         long ko = Cevir.Tam(g.Kontrol.SeciliDeger);
-                        k["kontrol_eden"] = ko != 0 ? (object)ko : null;
+                        k["kontrol_eden"] = ko != 0 ? ko : null;
                     }
                 }
                 liste.Add(k);
@@ -558,7 +558,7 @@ public static class AtolyeSayfasi
                 {
                     var v = g.Satir.Kopya();
                     long lo = Cevir.Tam(g.Lot.SeciliDeger);
-                    v["lot_id"] = lo != 0 ? (object)lo : null;
+                    v["lot_id"] = lo != 0 ? lo : null;
                     v["verilen_adet"] = TamYuvarla(g.Ver.Deger);
                     v["kullanilan_adet"] = TamYuvarla(g.Kul.Deger);
                     v["fire_adet"] = TamYuvarla(g.Fire.Deger);

@@ -61,9 +61,9 @@ public static class FormulMasasiSayfasi
         // instead of the detail view.
         if (formul == null)
         {
-            System.Collections.Generic.List<Kayit> calisilan = app.Listele("formul", new() { ["durum"] = new[] { "taslak", "numune", "musteri_onayli", "dondurulmus" } }, "guncelleme DESC", 40);
+            List<Kayit> calisilan = app.Listele("formul", new() { ["durum"] = new[] { "taslak", "numune", "musteri_onayli", "dondurulmus" } }, "guncelleme DESC", 40);
             TabloGorunumu k = Ui.Tablo(new[] { new TabloSutunu("Formül"), new TabloSutunu("Ad", false, "2*"), new TabloSutunu("Ürün", false, "2*"), new TabloSutunu("Durum"), new TabloSutunu("Mevzuat"), new TabloSutunu("Toplam %", true) },
-                calisilan.Select(x => (System.Collections.Generic.IEnumerable<object?>)new object?[] { Ui.Baglanti(Fz.FormulEtiketi(x), () => Git(x.Id)), x.Metin("ad"), x.Bos("urun_id") ? "—" : app.GorunumAdi("urun", x.Tam("urun_id")), Ui.SecimRozeti(app, "formul", "durum", x["durum"]), Ui.SecimRozeti(app, "formul", "mevzuat_sonucu", x["mevzuat_sonucu"]), Tr.SayiKisa(x["toplam_yuzde"], 4) }).ToList(),
+                calisilan.Select(x => new object?[] { Ui.Baglanti(Fz.FormulEtiketi(x), () => Git(x.Id)), x.Metin("ad"), x.Bos("urun_id") ? "—" : app.GorunumAdi("urun", x.Tam("urun_id")), Ui.SecimRozeti(app, "formul", "durum", x["durum"]), Ui.SecimRozeti(app, "formul", "mevzuat_sonucu", x["mevzuat_sonucu"]), Tr.SayiKisa(x["toplam_yuzde"], 4) }).ToList(),
                 onTik: i => Git(calisilan[i].Id), bos: "Henüz formül yok.");
             SayfaIcerigi bos = new(Ui.Dikey(16, arama, Ui.Kart(k, baslik: "Çalışılan formüller")));
             if (yazabilir) bos.Aksiyonlar.Add(Ui.Buton("Yeni formül", "ana", ikon: "ekle", onTik: () => { long? y = Gezgin.YeniKayit("formul"); if (y is { } yeni) Git(yeni); }));
@@ -71,7 +71,7 @@ public static class FormulMasasiSayfasi
         }
 
         Kayit? urun = formul.Bos("urun_id") ? null : Fz.Satir(app, "urun", formul["urun_id"]);
-        System.Collections.Generic.List<Kayit> satirlar = Fz.FormulSatirlari(app, formul.Id);
+        List<Kayit> satirlar = Fz.FormulSatirlari(app, formul.Id);
         Fz.MevzuatSonucu m = Fz.Mevzuat(app, satirlar, urun);
         string etiketAdi = Fz.FormulEtiketi(formul);
         string durum = formul.Metin("durum");
@@ -102,7 +102,7 @@ public static class FormulMasasiSayfasi
             ("Ürün", urunYazi),
             ("Durum", Ui.Yatay(6, Ui.SecimRozeti(app, "formul", "durum", formul["durum"]), Ui.Rozet("Mevzuat: " + Fz.SecimAdi(app, "formul", "mevzuat_sonucu", m.Sonuc), sonucRenk, true))),
             ("Kontrol bağlamı", baglam),
-            ("Formül toplamı", toplamHatali ? FzArayuz.HataYazi("%" + Tr.SayiKisa(m.Toplam, 4)) : (object)("%" + Tr.SayiKisa(m.Toplam, 4))),
+            ("Formül toplamı", toplamHatali ? FzArayuz.HataYazi("%" + Tr.SayiKisa(m.Toplam, 4)) : "%" + Tr.SayiKisa(m.Toplam, 4)),
             ("Challenge testi", !formul.Bos("su_iceriyor") ? "Gerekli (su içerir — ISO 11930)" : "Su içermiyor"),
         });
         // Each finding gets its own banner, and only the "uygunsuz" level is shown as an error.
@@ -198,10 +198,10 @@ public static class FormulMasasiSayfasi
         if (islemler.Children.Count > 0) gv.Children.Add(Ui.Kart(islemler, "İşlemler"));
 
         // --- parti ölçekleme ---
-        System.Nullable<decimal> parti = Tr.SayiCoz(Fz.Metin(b.Al("parti")));
+        decimal? parti = Tr.SayiCoz(Fz.Metin(b.Al("parti")));
         // The batch size comes from a positive "parti" parameter, otherwise a positive standard
         // batch on the formula, otherwise 100 kg.
-        decimal olcek = parti is > 0m ? parti.Value : (formul.Ondalik("standart_parti_kg") > decimal.Zero ? formul.Ondalik("standart_parti_kg") : 100);
+        decimal olcek = parti is > 0m ? parti.Value : (formul.Ondalik("standart_parti_kg") > 0m ? formul.Ondalik("standart_parti_kg") : 100);
         List<object[]> oran = new();
         decimal toplam = 0, topMal = 0;
         foreach (Kayit s in satirlar)
@@ -254,7 +254,7 @@ public static class FormulMasasiSayfasi
             Ui.Tablo(sutunlar, oran, altSatir, null, "Kayıt bulunamadı.", true, null, true)), "Formül satırları ve " + Tr.SayiKisa(olcek, 3) + " kg parti ölçeği"));
 
         // --- INCI açılımı ---
-        System.Collections.Generic.Dictionary<string, string> ekRenkleri = new() { ["ek2_yasakli"] = "kirmizi", ["ek3_kisitli"] = "turuncu", ["ek4_renklendirici"] = "pembe", ["ek5_koruyucu"] = "mavi", ["ek6_uv_filtre"] = "mor", ["alerjen_parfum"] = "sari", ["ic_politika"] = "gri" };
+        Dictionary<string, string> ekRenkleri = new() { ["ek2_yasakli"] = "kirmizi", ["ek3_kisitli"] = "turuncu", ["ek4_renklendirici"] = "pembe", ["ek5_koruyucu"] = "mavi", ["ek6_uv_filtre"] = "mor", ["alerjen_parfum"] = "sari", ["ic_politika"] = "gri" };
         List<object[]> inciSatir = m.Maddeler.Select(md =>
         {
             WrapPanel ek = new();
@@ -293,13 +293,13 @@ public static class FormulMasasiSayfasi
             // it falls to the normal style and is printed as 0.
             List<object[]> mos = m.Mos.Select(x => new object[] { x.Inci, Tr.SayiBicim(x.C, 4), Tr.SayiKisa(x.Noael, 2), Tr.SayiKisa(x.Dap, 1), Tr.SayiBicim(x.Sed, 4),
                 x.Mos < 100 ? Sag(FzArayuz.HataYazi(Tr.SayiBicim(x.Mos.Value, 0))) : Sag(FzArayuz.OkYazi(Tr.SayiBicim(x.Mos.GetValueOrDefault(), 0))) }).ToList();
-            Border kart = Ui.Kart(Ui.Dikey(10, Ui.Tablo(new[] { new TabloSutunu("INCI", false, "2*"), (TabloSutunu)"Üründe %:sag", (TabloSutunu)"NOAEL (mg/kg/gün):sag", (TabloSutunu)"DAp %:sag", (TabloSutunu)"SED (mg/kg/gün):sag", (TabloSutunu)"MoS:sag" }, mos, null, null, "Kayıt bulunamadı.", true, null, true),
+            Border kart = Ui.Kart(Ui.Dikey(10, Ui.Tablo(new[] { new TabloSutunu("INCI", false, "2*"), "Üründe %:sag", "NOAEL (mg/kg/gün):sag", "DAp %:sag", "SED (mg/kg/gün):sag", "MoS:sag" }, mos, null, null, "Kayıt bulunamadı.", true, null, true),
                 Ui.Ipucu("SED = günlük kullanım (" + Tr.SayiKisa(m.Sccs.Gunluk, 3) + " g) × kalıcılık (" + Tr.SayiKisa(m.Sccs.Kalicilik, 2) + ") × konsantrasyon × DAp / 60 kg. MoS = NOAEL / SED (≥ 100 beklenir). Ön hesaptır; nihai değerlendirme güvenlilik değerlendiricisine aittir.")), "MoS ön hesabı — " + m.Sccs.Ad);
             gv.Children.Add(kart);
         }
 
         // --- versiyon karşılaştırma ---
-        System.Collections.Generic.List<Kayit> eski = app.Listele("formul", new() { ["kod"] = formul["kod"], ["id !="] = formul.Id }, "versiyon DESC");
+        List<Kayit> eski = app.Listele("formul", new() { ["kod"] = formul["kod"], ["id !="] = formul.Id }, "versiyon DESC");
         if (eski.Count > 0)
         {
             long kid = Sayi(b.Al("k"));
@@ -314,7 +314,7 @@ public static class FormulMasasiSayfasi
             if (kayit != null && kayit.Metin("kod") == formul.Metin("kod"))
             {
                 Fz.MevzuatSonucu m0 = Fz.FormulMevzuat(app, kayit);
-                System.Collections.Generic.Dictionary<string, decimal> h0 = Fz.InciHarita(m0), h1 = Fz.InciHarita(m);
+                Dictionary<string, decimal> h0 = Fz.InciHarita(m0), h1 = Fz.InciHarita(m);
                 List<(string A, string I)> tumInci = new();
                 // The union keeps first-seen order, but the label text comes from the newer
                 // formula when both contain the same key.
@@ -331,8 +331,8 @@ public static class FormulMasasiSayfasi
                     FrameworkElement degisim = a is null ? Ui.Rozet("Yeni", "yesil", true)
                         : yeni is null ? Ui.Rozet("Çıkarıldı", "kirmizi", true)
                         : Math.Abs(fark) <= 0.0001m ? Sag(Ui.Yazi("aynı", true, 13, false, false))
-                        : Math.Abs(fark) <= 0.1m ? Sag(Ui.Kalin((fark > decimal.Zero ? "+" : string.Empty) + Tr.SayiBicim(fark, 4)))
-                        : Sag(FzArayuz.HataYazi((fark > decimal.Zero ? "+" : string.Empty) + Tr.SayiBicim(fark, 4)));
+                        : Math.Abs(fark) <= 0.1m ? Sag(Ui.Kalin((fark > 0m ? "+" : string.Empty) + Tr.SayiBicim(fark, 4)))
+                        : Sag(FzArayuz.HataYazi((fark > 0m ? "+" : string.Empty) + Tr.SayiBicim(fark, 4)));
                     return new object[] { x.I, a != null ? Tr.SayiBicim(a.Value, 4) : "—", yeni != null ? Tr.SayiBicim(yeni.Value, 4) : "—", degisim };
                 }).ToList();
                 Border uyari = Fz.InciDegisti(h0, h1)
@@ -350,16 +350,16 @@ public static class FormulMasasiSayfasi
         return basarili;
     }
 
-    static System.Windows.FrameworkElement Sag(System.Windows.FrameworkElement e) => FzArayuz.Sag(e);
+    static FrameworkElement Sag(FrameworkElement e) => FzArayuz.Sag(e);
 
     /// <summary>INCI listesi ve değerlendirmenin tablo olarak dışa aktarımı.</summary>
     static void InciAktar(Uygulama app, Kayit f, Fz.MevzuatSonucu m)
     {
         string[] sutun = new[] { "INCI", "CAS", "Üründe %", "Kaynak malzemeler", "Listeler", "Durum", "Not" };
-        List<System.Collections.Generic.IReadOnlyList<object?>> satirlar = new();
+        List<IReadOnlyList<object?>> satirlar = new();
         // Concentrations use four decimals with a comma separator, so 1.5 is written as "1,5000".
         foreach (Fz.Madde md in m.Maddeler)
-            satirlar.Add(new object?[] { md.Inci, md.Cas, md.C.ToString("0.0000", Inv).Replace('.', ','), string.Join(" + ", md.Kaynak), string.Join(", ", md.Ek.Select(x => x.Item2)), md.Durum, string.Join("; ", md.Notlar) });
+            satirlar.Add(new object?[] { md.Inci, md.Cas, md.C.ToString("0.0000", Inv).Replace('.', ','), string.Join(" + ", md.Kaynak), string.Join(", ", md.Ek.Select(x => x.Adi)), md.Durum, string.Join("; ", md.Notlar) });
         // An empty row separates the ingredient rows from the label text row.
         satirlar.Add(new object?[] { null, null, null, null, null, null, null });
         satirlar.Add(new object?[] { "Etiket INCI listesi", m.InciListesi, null, null, null, null, null });

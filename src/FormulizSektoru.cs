@@ -31,7 +31,7 @@ namespace Formuliz {
             d.SatirRengi("cari", (k, app) => k.Metin("tedarikci_onay_durumu") == "bloke" ? "kirmizi" : k.Bos("aktif") ? "gri" : null);
             // Malzeme: maliyet ve stok (onaylı ve karantina), bileşen toplamı kontrolü
             d.Sanal("malzeme", "birim_maliyet_tl", (k, app) =>
-                Fz.Yetkili(app, "teknik_sorumlu", "arge", "depo", "satis") ? (object)Fz.MalzemeTl(app, k) : null);
+                Fz.Yetkili(app, "teknik_sorumlu", "arge", "depo", "satis") ? Fz.MalzemeTl(app, k) : null);
             d.Sanal("malzeme", "stok_onayli", (k, app) => app.Db.DegerOndalik(
                 "SELECT COALESCE(SUM(`kalan_miktar`),0) FROM `lot` WHERE `malzeme_id` = ? AND `durum` = 'onayli'", k.Id));
             d.Sanal("malzeme", "stok_karantina", (k, app) => app.Db.DegerOndalik(
@@ -48,7 +48,7 @@ namespace Formuliz {
             d.DetayEk("malzeme", (k, app) => FzArayuz.MalzemeLotlari(k, app));
             d.SatirRengi("malzeme", (k, app) => k.Ondalik("min_stok") > 0m && k.Ondalik("stok_onayli") < k.Ondalik("min_stok") ? "sari" : null);
             // Ürün: maliyet, ÜBD tamamlanma, ÜTS durumu
-            d.Sanal("urun", "birim_maliyet", (k, app) => !Fz.MaliyetGorur(app) || k.Id == 0 ? null : (object)Fz.UrunMaliyet(app, k).Toplam);
+            d.Sanal("urun", "birim_maliyet", (k, app) => !Fz.MaliyetGorur(app) || k.Id == 0 ? null : Fz.UrunMaliyet(app, k).Toplam);
             d.Sanal("urun", "ubd_tamamlanma", (k, app) => app.Db.DegerOndalik(
                 "SELECT COALESCE(MAX(`tamamlanma_yuzde`),0) FROM `urun_dosyasi` WHERE `urun_id` = ? AND `durum` <> 'arsiv'", k.Id));
             d.KaydetOnce("urun", (k, eski, app, kalemler) => Fz.UrunOnce(k, eski, app));
@@ -61,7 +61,7 @@ namespace Formuliz {
                 return k.Bos("aktif") ? "gri" : null;
             });
             // Formül: kg maliyet, silme kilidi, mevzuat sonucu
-            d.Sanal("formul", "kg_maliyet", (k, app) => !Fz.MaliyetGorur(app) || k.Id == 0 ? null : (object)Fz.FormulKgMaliyet(app, k.Id));
+            d.Sanal("formul", "kg_maliyet", (k, app) => !Fz.MaliyetGorur(app) || k.Id == 0 ? null : Fz.FormulKgMaliyet(app, k.Id));
             d.KaydetOnce("formul", (k, eski, app, kalemler) => Fz.FormulOnce(k, eski, app, kalemler));
             d.KaydetSonra("formul", (k, eski, app, kalemler) => Fz.FormulSonra(k, eski, app));
             // Frozen and archived formulas cannot be deleted; draft and other states can.
@@ -134,7 +134,7 @@ namespace Formuliz {
                 : (k.Metin("durum") == "planlandi" && string.CompareOrdinal(k.Metin("planlanan_tarih"), Tr.Bugun()) < 0) ? "kirmizi"
                 : k.Metin("durum") is "tartimda" or "uretimde" ? "sari" : null);
             // Dolum emirleri: şahit adedi, silme kilidi, net miktar sonucu
-            d.Varsayilan("dolum_emri", "sahit_adet", (app) => (object)app.SektorAyarTam("sahit_adet", 2));
+            d.Varsayilan("dolum_emri", "sahit_adet", (app) => app.SektorAyarTam("sahit_adet", 2));
             d.KaydetOnce("dolum_emri", (k, eski, app, kalemler) => Fz.DolumOnce(k, eski, app, kalemler));
             d.KaydetSonra("dolum_emri", (k, eski, app, kalemler) => Fz.DolumSonra(k, eski, app));
             d.SilOnce("dolum_emri", (k, app) => { if (k.Metin("durum") == "tamamlandi") throw new Hata("Tamamlanmış dolum silinemez."); });
@@ -203,7 +203,7 @@ namespace Formuliz {
         /// returns 0 and the scenario is skipped, while the three quality-desk tabs need no record
         /// and are always yielded.
         /// </summary>
-        public override System.Collections.Generic.IEnumerable<EkranSenaryosu> EkranSenaryolari(Uygulama app) {
+        public override IEnumerable<EkranSenaryosu> EkranSenaryolari(Uygulama app) {
             long formulId = app.Db.DegerTam("SELECT `aktif_formul_id` FROM `urun` WHERE `ad` = ?", "Lavanta Bahçesi Vücut Losyonu 250 ml");
             if (formulId != 0) yield return new EkranSenaryosu("sayfa-formul-masasi-losyon", "s:formul-masasi", new { f = formulId });
             // LIKE with a trailing % matches any formula whose name starts with the text; ORDER BY

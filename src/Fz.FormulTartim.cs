@@ -200,11 +200,11 @@ namespace Formuliz
             // is missing or the period is zero.
             k["sonraki_kalibrasyon"] = k.Tam("kalibrasyon_gerekli") == 1 && !k.Bos("son_kalibrasyon") && k.Tam("kalibrasyon_periyot_ay") > 0
                 ? AyEkle(k["son_kalibrasyon"], (int)k.Tam("kalibrasyon_periyot_ay")) : null;
-            var tarih = k.Bos("son_temizlik") ? (DateTime?)null : Cevir.Tarih(k["son_temizlik"]);
+            var tarih = k.Bos("son_temizlik") ? null : Cevir.Tarih(k["son_temizlik"]);
             // Cleaning validity defaults to 72 hours when blank; a stored zero or negative becomes
             // 1 hour.
             long bekleme = k.Bos("temiz_bekleme_saat") ? 72 : Math.Max(1L, k.Tam("temiz_bekleme_saat"));
-            k["temizlik_gecerlilik"] = tarih != null ? tarih.Value.AddHours((double)bekleme).ToString("yyyy-MM-dd HH:mm:ss", Inv) : null;
+            k["temizlik_gecerlilik"] = tarih != null ? tarih.Value.AddHours(bekleme).ToString("yyyy-MM-dd HH:mm:ss", Inv) : null;
             return k;
         }
 

@@ -35,7 +35,7 @@ public static partial class Fz
             {
                 // Leaving "guncelleme_gerekli" is limited to the technical responsible role, and
                 // the status then becomes tamam or eksik, never hazirlaniyor.
-                if (!Yetkili(app, new[] { "teknik_sorumlu" }))
+                if (!Yetkili(app, "teknik_sorumlu"))
                     throw new Hata("\"Güncelleme gerekli\" durumunu teknik sorumlu kapatır.");
                 k["durum"] = yuzde >= 100 ? "tamam" : "eksik";
             }
@@ -315,7 +315,7 @@ public static partial class Fz
     {
         var yeni = k.Metin("durum");
         if (yeni == "tukendi") throw new Hata("\"Tükendi\" durumu stok sıfırlanınca kendiliğinden verilir.");
-        if (!Yetkili(app, new[] { "teknik_sorumlu" }))
+        if (!Yetkili(app, "teknik_sorumlu"))
             throw new Hata("Lot durumunu yalnızca teknik sorumlu değiştirebilir (serbest bırakma, ret, blokaj).");
         if (yeni == "onayli")
         {
@@ -344,7 +344,7 @@ public static partial class Fz
         // Stability analyses are ignored; only the newest other analysis decides, so a later
         // failing result overrides an earlier pass.
         var analiz = lot.ContainsKey("id") && lot.Id != 0 ? app.Db.Satir(
-            "SELECT * FROM `kalite_analiz` WHERE `lot_id` = ? AND `analiz_turu` <> 'stabilite' ORDER BY `id` DESC LIMIT 1", new object[] { lot.Id }) : null;
+            "SELECT * FROM `kalite_analiz` WHERE `lot_id` = ? AND `analiz_turu` <> 'stabilite' ORDER BY `id` DESC LIMIT 1", lot.Id) : null;
         if (analiz == null) eksik.Add("kalite kontrol analizi yok");
         else if (analiz.Metin("karar") is not ("uygun" or "sartli")) eksik.Add("QC kararı \"" + SecimAdi(app, "kalite_analiz", "karar", analiz["karar"]) + "\" (" + analiz.Metin("no") + ")");
         var tur = Ms(lot, "lot_turu", "hammadde");
@@ -387,7 +387,7 @@ public static partial class Fz
         else if (Math.Abs(k.Ondalik("giris_miktari") - eski.Ondalik("giris_miktari")) > 0.0005m)
         {
             var hareketId = app.Db.DegerTam(
-                "SELECT `id` FROM `lot_hareket` WHERE `lot_id` = ? AND `tur` = 'giris' ORDER BY `id` LIMIT 1", new object[] { id });
+                "SELECT `id` FROM `lot_hareket` WHERE `lot_id` = ? AND `tur` = 'giris' ORDER BY `id` LIMIT 1", id);
             if (hareketId != 0) Guncelle(app, "lot_hareket", new() { ["miktar"] = k.Ondalik("giris_miktari") }, hareketId);
         }
         LotYenile(app, id);
@@ -400,17 +400,17 @@ public static partial class Fz
         var id = k.Id;
         // The opening "giris" row does not count as use, so a lot that was only received can still
         // be deleted, along with that row below.
-        if (app.Db.DegerTam("SELECT COUNT(*) FROM `lot_hareket` WHERE `lot_id` = ? AND `tur` <> 'giris'", new object[] { id }) > 0)
+        if (app.Db.DegerTam("SELECT COUNT(*) FROM `lot_hareket` WHERE `lot_id` = ? AND `tur` <> 'giris'", id) > 0)
             throw new Hata("Hareket görmüş lot silinemez (izlenebilirlik kaydı). Gerekirse imha / iade hareketi girin.");
-        foreach (var analiz in app.Db.Satirlar("SELECT * FROM `kalite_analiz` WHERE `lot_id` = ?", new object[] { id }))
+        foreach (var analiz in app.Db.Satirlar("SELECT * FROM `kalite_analiz` WHERE `lot_id` = ?", id))
         {
             // The loop throws on the first decided analysis, but pending analyses handled before
             // it are already deleted by then.
             if (analiz.Metin("karar") != "beklemede") throw new Hata("Kalite kararı verilmiş lot silinemez (" + analiz.Metin("no") + ").");
-            app.Db.Sorgu("DELETE FROM `kalite_analiz_kalem` WHERE `kalite_analiz_id` = ?", new object[] { analiz.Id });
+            app.Db.Sorgu("DELETE FROM `kalite_analiz_kalem` WHERE `kalite_analiz_id` = ?", analiz.Id);
             app.Db.SilId("kalite_analiz", analiz.Id);
         }
-        app.Db.Sorgu("DELETE FROM `lot_hareket` WHERE `lot_id` = ?", new object[] { id });
+        app.Db.Sorgu("DELETE FROM `lot_hareket` WHERE `lot_id` = ?", id);
     }
 
     /// <summary>Stok defteri toplamı → kalan; durum tutarlılığı (onaylı iken sıfırlanınca tükendi, tersi de).</summary>
@@ -420,7 +420,7 @@ public static partial class Fz
         if (lot == null) return;
         // The remainder is always the ledger sum rounded to 3 places, not a stored counter; a lot
         // with no movements yields 0.
-        var kalan = Yuvarla(app.Db.DegerOndalik("SELECT COALESCE(SUM(`miktar`),0) FROM `lot_hareket` WHERE `lot_id` = ?", new object[] { lotId }), 3);
+        var kalan = Yuvarla(app.Db.DegerOndalik("SELECT COALESCE(SUM(`miktar`),0) FROM `lot_hareket` WHERE `lot_id` = ?", lotId), 3);
         var durum = lot.Metin("durum");
         // Only the onayli/tukendi pair flips automatically on the 0.0005 threshold; karantina, ret
         // and other states are never changed by stock level.

@@ -88,9 +88,9 @@ public static class FzArayuz
             icerik.Children.Add(Tanim(1,
                 ("Bulk (adet başı)", Tr.ParaBicim(m.Bulk, "₺") + " · kg: " + Tr.ParaBicim(m.KgMaliyet, "₺")),
                 ("Ambalaj", Tr.ParaBicim(m.Ambalaj, "₺")), ("İşçilik", Tr.ParaBicim(m.Iscilik, "₺")), ("Genel gider", Tr.ParaBicim(m.Genel, "₺")),
-                ("Birim maliyet", (object)Ui.Kalin(Tr.ParaBicim(m.Toplam, "₺") + (m.Not.Length > 0 ? " (" + m.Not + ")" : "")))));
+                ("Birim maliyet", Ui.Kalin(Tr.ParaBicim(m.Toplam, "₺") + (m.Not.Length > 0 ? " (" + m.Not + ")" : "")))));
         }
-        if (app.Kimlik.RolIzinli(new[] { "arge", "teknik_sorumlu" }))
+        if (app.Kimlik.RolIzinli("arge", "teknik_sorumlu"))
         {
             // The id is copied to a local variable so the click handler captures just the number,
             // not the whole record.
@@ -365,7 +365,7 @@ public static class FzArayuz
             satirlar.Add(new object?[] { u.Metin("ad"), Ui.IkiSatir(formul != null ? Fz.FormulEtiketi(formul) : "—", m.Not.Length > 0 ? m.Not : null),
                 Tr.ParaBicim(m.KgMaliyet, "₺"), Tr.ParaBicim(m.Bulk, "₺"), Tr.ParaBicim(m.Ambalaj, "₺"), Tr.ParaBicim(m.Iscilik, "₺"), Tr.ParaBicim(m.Genel, "₺"),
                 Sag(Ui.Kalin(Tr.ParaBicim(m.Toplam, "₺"))), fiyat > 0 ? Tr.ParaBicim(fiyat, "₺") : "—",
-                marj != null ? (marj < karMin ? (object)Sag(HataYazi("%" + Tr.SayiKisa(marj, 1))) : "%" + Tr.SayiKisa(marj, 1)) : "—" });
+                marj != null ? (marj < karMin ? Sag(HataYazi("%" + Tr.SayiKisa(marj, 1))) : "%" + Tr.SayiKisa(marj, 1)) : "—" });
         }
         return Ui.Dikey(16,
             Ui.Kart(Ui.GenisTablo(Ui.Tablo(new TabloSutunu[] { new("Ürün", false, "2*", 200, false), new("Formül", false, "1.2*", 110, false), "Kg maliyeti:sag", "Bulk / adet:sag", "Ambalaj:sag", "İşçilik:sag", "Genel gider:sag",

@@ -58,7 +58,7 @@ public static class FzBelgeler
                 s.Tam("sira").ToString(Inv), s.Metin("faz"), (m?.Metin("kod") ?? string.Empty) + " " + (m?.Metin("ad") ?? string.Empty),
                 s.Bos("lot_id") ? string.Empty : app.GorunumAdi("lot", s.Tam("lot_id")),
                 Veri.Tr.SayiBicim(s["teorik_kg"], 3),
-                s.Ondalik("tartilan_kg") > decimal.Zero ? Veri.Tr.SayiBicim(s["tartilan_kg"], 3) : string.Empty,
+                s.Ondalik("tartilan_kg") > 0m ? Veri.Tr.SayiBicim(s["tartilan_kg"], 3) : string.Empty,
                 (s["tolerans_yuzde"] != null ? "±" + Veri.Tr.SayiKisa(s["tolerans_yuzde"], 2) : string.Empty) + (s.Tam("tolerans_disi") == 1 ? " !" : string.Empty),
                 Kul(s["tartan"]), Kul(s["kontrol_eden"]), Veri.Tr.TarihSaatBicim(s["tartim_zamani"])
             };

@@ -10,7 +10,7 @@ public static class FzTestler {
     /// Runs fn and passes only if it throws a DogrulamaHatasi or Hata whose text contains icerik;
     /// any other exception type escapes to the caller rather than being recorded as a failed check.
     /// </summary>
-    private static void HataBekle(Uygulama app, System.Action fn, string icerik, string aciklama) {
+    private static void HataBekle(Uygulama app, Action fn, string icerik, string aciklama) {
         try {
             fn();
         } catch (DogrulamaHatasi e) {
@@ -81,7 +81,7 @@ public static class FzTestler {
             Fz.Madde phen = sonuc.Maddeler.FirstOrDefault(x => x.Anahtar == "PHENOXYETHANOL");
             // Expected C is 0.8 × 0.90 = 0.72; the tolerance allows for rounding inside the
             // calculation.
-            app.Dogrula(phen != null && System.Math.Abs(phen.C - 0.8m * 0.90m) < 0.0001m,
+            app.Dogrula(phen != null && Math.Abs(phen.C - 0.8m * 0.90m) < 0.0001m,
                 "Fenoksietanol üründe %0,72 olmalı (0,8 × %90), bulunan: " + (phen == null ? "yok" : Tr.SayiKisa(phen.C, 6)));
 
             long suRo = Malzeme(app, "Arıtılmış su (RO + UV)");
@@ -99,7 +99,7 @@ public static class FzTestler {
                 "Fenoksietanol %1,35 > %1 olduğunda sonuç UYGUNSUZ olmalı, bulunan: " + urunYuksek.Metin("mevzuat_sonucu"));
             // The q.s. water line takes whatever is left after the fixed percentages, here 100 −
             // 1.5 = 98.5%, so the total comes to exactly 100.
-            app.Dogrula(System.Math.Abs(urunYuksek.Ondalik("toplam_yuzde") - 100m) < 0.0001m, "q.s. satırı toplamı %100'e tamamlamalı.");
+            app.Dogrula(Math.Abs(urunYuksek.Ondalik("toplam_yuzde") - 100m) < 0.0001m, "q.s. satırı toplamı %100'e tamamlamalı.");
             // Freezing is attempted on the saved draft so that the compliance result computed at
             // save time is what blocks it.
             HataBekle(app, () => app.Kaydet("formul", new Kayit { ["durum"] = "dondurulmus" }, formId),
@@ -212,7 +212,7 @@ public static class FzTestler {
             long sles = Malzeme(app, "SLES %70 (sodyum lauret sülfat)");
             int iSles = satirlar.FindIndex(r => r.Tam("malzeme_id") == sles);
             // 20 kg batch × 14% SLES = 2.8 kg theoretical weight.
-            app.Dogrula(iSles >= 0 && System.Math.Abs(satirlar[iSles].Ondalik("teorik_kg") - 2.8m) < 0.001m,
+            app.Dogrula(iSles >= 0 && Math.Abs(satirlar[iSles].Ondalik("teorik_kg") - 2.8m) < 0.001m,
                 "SLES teorik tartımı 20 kg × %14 = 2,8 kg olmalı.");
 
             // The order itself saves; the equipment lock is enforced only when it moves to

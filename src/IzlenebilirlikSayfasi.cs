@@ -40,7 +40,7 @@ namespace Formuliz
                     lotId = app.Db.DegerTam(
                         "SELECT `id` FROM `lot` WHERE `lot_no` LIKE ? ORDER BY `id` DESC LIMIT 1", "%" + qNo + "%");
             }
-            bool teknik = Fz.Yetkili(app, new[] { "teknik_sorumlu" });
+            bool teknik = Fz.Yetkili(app, "teknik_sorumlu");
 
             var ara = Ui.Metin(null, qNo, "Lot no, parti no ya da tedarikçi lot no");
             ara.Width = 340;
@@ -133,7 +133,7 @@ namespace Formuliz
                 emirSatirlari.Add(new object[] { FzArayuz.Bag(em.Metin("parti_no"), "uretim_emri", eid),
                     app.GorunumAdi("urun", em.Tam("urun_id")),
                     Tr.TarihBicim(em["planlanan_tarih"]), Ui.SecimRozeti(app, "uretim_emri", "durum", em["durum"]),
-                    em.Bos("bulk_lot_id") ? (object)"—" : LotBaglantisi(app, b, em.Tam("bulk_lot_id")) });
+                    em.Bos("bulk_lot_id") ? "—" : LotBaglantisi(app, b, em.Tam("bulk_lot_id")) });
             }
             if (emirSatirlari.Count > 0)
             {
@@ -170,13 +170,12 @@ namespace Formuliz
                 sevkSatirlari, null, null, "Sevk edilmiş ürün yok.", true, null, true));
             if (ileri.Musteriler.Count > 0)
             {
-                // Item1 is the customer's cari id and Item2 is the quantity shipped to that
-                // customer. A missing cari row shows as empty cells instead of failing.
+                // A missing cari row shows as empty cells instead of failing.
                 var ms = ileri.Musteriler.Select(x =>
                 {
-                    Kayit cari = Fz.Satir(app, "cari", x.Item1);
+                    Kayit cari = Fz.Satir(app, "cari", x.CariId);
                     return new object[] { cari?.Metin("unvan") ?? "", cari?.Metin("yetkili_kisi") ?? "",
-                        Tr.TelefonBicim(cari?.Metin("telefon")), cari?.Metin("eposta") ?? "", FzArayuz.Sag(Ui.Kalin(Tr.SayiBicim(x.Item2, 0))) };
+                        Tr.TelefonBicim(cari?.Metin("telefon")), cari?.Metin("eposta") ?? "", FzArayuz.Sag(Ui.Kalin(Tr.SayiBicim(x.Adet, 0))) };
                 }).ToList();
                 icerik.Children.Add(Ui.UstBaslik("Etkilenen müşteriler"));
                 icerik.Children.Add(Ui.Tablo(new TabloSutunu[] { new TabloSutunu("Müşteri", false, "2*"), new TabloSutunu("Yetkili", false, "1.2*"),
@@ -250,7 +249,7 @@ namespace Formuliz
                     {
                         // This repeats the page-level role check, so a page that was left open
                         // cannot be used to block stock after the role is lost.
-                        if (!Fz.Yetkili(app, new[] { "teknik_sorumlu" })) throw new Hata("Blokaj ve tatbikat kaydını yalnızca teknik sorumlu yapar.");
+                        if (!Fz.Yetkili(app, "teknik_sorumlu")) throw new Hata("Blokaj ve tatbikat kaydını yalnızca teknik sorumlu yapar.");
                         string sebep = Fz.Metin(neden.Deger);
                         if (sebep.Length == 0) throw new Hata("Blokaj nedeni yazılmalıdır.");
                         if (!Ileti.Sor("Bu lot ve ileri izdeki onaylı / karantinadaki bulk ve mamul lotlar bloke edilecek. Emin misiniz?", "Stok blokajı", "Bloke et", "Vazgeç")) return;
@@ -278,7 +277,7 @@ namespace Formuliz
                     {
                         // The role is checked again at click time because the page was built with
                         // the earlier permission state.
-                        if (!Fz.Yetkili(app, new[] { "teknik_sorumlu" })) throw new Hata("Blokaj ve tatbikat kaydını yalnızca teknik sorumlu yapar.");
+                        if (!Fz.Yetkili(app, "teknik_sorumlu")) throw new Hata("Blokaj ve tatbikat kaydını yalnızca teknik sorumlu yapar.");
                         app.Kaydet("gmp_kayit", new Kayit
                         {
                             ["tur"] = "mock_recall",
@@ -317,7 +316,7 @@ namespace Formuliz
             var veri = ileri.Sevkler.Select(s =>
             {
                 Kayit cari = Fz.Satir(app, "cari", s["cari_id"]);
-                return (IReadOnlyList<object>)new object[] { s.Metin("sevk_no"), Tr.TarihBicim(s["sevk_tarihi"]),
+                return new object[] { s.Metin("sevk_no"), Tr.TarihBicim(s["sevk_tarihi"]),
                     cari?.Metin("unvan") ?? "", cari?.Metin("telefon") ?? "", cari?.Metin("eposta") ?? "",
                     app.GorunumAdi("urun", s.Tam("urun_id")), app.GorunumAdi("lot", s.Tam("lot_id")), s.Tam("adet") };
             }).ToList();

@@ -153,7 +153,7 @@ public static class KaliteMasasiSayfasi
     static void Stabilite(Uygulama app, Panel govde, string bugun, Action yenile)
     {
         string ufuk = Tr.TarihEkle(bugun, 30, "day");
-        var noktalar = new List<(CY.Veri.Kayit Kalem, List<string> Parametreler)>();
+        var noktalar = new List<(Kayit Kalem, List<string> Parametreler)>();
         var anahtar = new Dictionary<string, int>(StringComparer.Ordinal);
         // Ordering by planned date then id fixes which kalem row becomes a checkpoint's
         // representative and keeps rows in date order. The horizon here is 30 days while the

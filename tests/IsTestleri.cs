@@ -96,7 +96,7 @@ public class IsTestleri {
         var sevk = Tek(app, "SELECT sk.*, s.`cari_id` FROM `sevkiyat_kalem` sk JOIN `sevkiyat` s ON s.`id` = sk.`sevkiyat_id` ORDER BY s.`id` LIMIT 1");
         var geri = Fz.IzGeri(app, sevk.Tam("lot_id"))!;
         Assert.NotNull(geri.Dolum);
-        Assert.Equal(geri.Dolum["uretim_emri_id"], (object)geri.Emir.Id);
+        Assert.Equal(geri.Dolum["uretim_emri_id"], geri.Emir.Id);
         Assert.Equal(app.Kalemler("uretim_emri", geri.Emir.Id).Count, geri.Girdiler.Count(g => g.Kaynak == "tartim"));
         Assert.Contains(geri.Girdiler, g => g.Kaynak == "sarf");
         long hammadde = geri.Girdiler.First(g => g.Kaynak == "tartim").LotId;
