@@ -359,7 +359,7 @@ namespace Formuliz
                     // A linked deviation record on the order lets any out-of-tolerance row
                     // through; the tiny epsilon keeps a rounded tolerance equal to the deviation
                     // from failing.
-                    if (sapma > tol + 0.000000001m && emir.Bos("sapma_kaydi_id"))
+                    if (sapma > tol + Epsilon && emir.Bos("sapma_kaydi_id"))
                         throw new Hata(etk + ". satır (" + ad + ") tolerans dışı: sapma %" + Tr.SayiKisa(sapma, 2) + ", tolerans %" + Tr.SayiKisa(tol, 2) + ". Yeniden tartın ya da sapma kaydı bağlayın.");
                 }
                 if (malzeme != null && MalzemeKritik(app, malzeme))

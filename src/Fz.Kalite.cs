@@ -80,8 +80,8 @@ public static partial class Fz
             // A tolerance of 0.000000001 lets a value equal to spec_min or spec_max count as
             // within spec despite decimal rounding, so a result of exactly 5.5 against a maximum
             // of 5.5 is "uygun".
-            var alt = !Cevir.NullVeyaBos(s["spec_min"]) && d < Cevir.Ondalik(s["spec_min"]) - 0.000000001m;
-            var ust = !Cevir.NullVeyaBos(s["spec_max"]) && d > Cevir.Ondalik(s["spec_max"]) + 0.000000001m;
+            var alt = !Cevir.NullVeyaBos(s["spec_min"]) && d < Cevir.Ondalik(s["spec_min"]) - Epsilon;
+            var ust = !Cevir.NullVeyaBos(s["spec_max"]) && d > Cevir.Ondalik(s["spec_max"]) + Epsilon;
             return alt || ust ? "uygun_degil" : "uygun";
         }
         var el = Ms(s, "uygun", "bekliyor"); return el is "uygun" or "uygun_degil" ? el : "bekliyor";
@@ -116,11 +116,11 @@ public static partial class Fz
             if (stabilite && s.Tam("kontrol_ay") > 0 && !Cevir.NullVeyaBos(s["sonuc_sayi"]) && baz.TryGetValue(p, out var bz))
             {
                 var d = s.Ondalik("sonuc_sayi");
-                if (p.Contains("PH", StringComparison.Ordinal) && Math.Abs(d - bz) > phS + 0.000000001m) u = "uygun_degil";
+                if (p.Contains("PH", StringComparison.Ordinal) && Math.Abs(d - bz) > phS + Epsilon) u = "uygun_degil";
                 // Viscosity drift is relative: baseline 4000 cP and 5000 cP give 25%, which is
                 // above the default of 20%. A baseline of zero or below skips the check and avoids
                 // division by zero.
-                if (p.Contains("VISK", StringComparison.Ordinal) && bz > 0 && Math.Abs(d - bz) / bz * 100m > viskS + 0.000000001m) u = "uygun_degil";
+                if (p.Contains("VISK", StringComparison.Ordinal) && bz > 0 && Math.Abs(d - bz) / bz * 100m > viskS + Epsilon) u = "uygun_degil";
             }
             s["uygun"] = u;
         }

@@ -308,7 +308,7 @@ public static partial class Fz
                         // The tiny tolerance keeps a value sitting exactly on the limit from being
                         // rejected for a rounding trace. Values above 90 % of the limit still get
                         // a near-limit warning.
-                        if (mad.C > ust + 0.000000001m)
+                        if (mad.C > ust + Epsilon)
                         {
                             // Limits from internal policy only warn. Regulatory annex limits make
                             // the ingredient non-compliant.

@@ -153,7 +153,7 @@ public static partial class Fz
             // flagged through decimal residue. Only lines with both a reading and a theoretical
             // weight can be out of tolerance.
             var tdisi = okunan > 0 && teorik > 0
-                && Math.Abs((okunan - teorik) / teorik * 100m) > tol + 0.000000001m ? 1L : 0L;
+                && Math.Abs((okunan - teorik) / teorik * 100m) > tol + Epsilon ? 1L : 0L;
             // Writes only when something changed, so repeat saves do not rewrite every line. A
             // null tolerance forces a write even when its value reads as 0.
             if (Math.Abs(s.Ondalik("tolerans_yuzde") - tol) > 0.0001m
