@@ -338,8 +338,8 @@ public static class AtolyeSayfasi
                 }, "Tartımlar kaydedildi.")));
                 hareket.Children.Add(Ui.Buton("Tüm tartımlar tamam — üretime geç", "basari", "ileri", () => calistir(() =>
                 {
-                    // Rows are saved on this transition too. The shown code does not check that
-                    // every line is weighed.
+                    // Rows are saved on this transition too; the save hook (TartimDenetle) refuses it
+                    // while a line is not weighed.
                     app.Kaydet("uretim_emri", new Kayit { ["durum"] = "uretimde" }, e.Id, TartimVerisi(true));
                 }, "Tüm tartımlar tamam; üretime geçildi.")));
             }

@@ -4,7 +4,7 @@ namespace Formuliz
 {
     public static partial class Fz
     {
-        // ===================== Çekirdek olay çekirmeleri =====================
+        // ===================== Çekirdek olay çengelleri =====================
 
         public static Kayit FormulOnce(Kayit k, Kayit eski, Uygulama app, List<Kayit> kalemler)
         {

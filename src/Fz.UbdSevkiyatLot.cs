@@ -9,7 +9,7 @@ namespace Formuliz;
 /// </summary>
 public static partial class Fz
 {
-    // --- 3) ÜBD (ÜRÜN BİLGİ DOSYASI) -------------------------------------------------------------------
+    // --- ÜBD (ÜRÜN BİLGİ DOSYASI) -------------------------------------------------------------------
 
     /// <summary>ÜBD kayıt öncesi: boş formül / sorumlu kişi ürün kartından doldurulur; tamamlanma yüzdesi
     /// belgelerden hesaplanır; durum tutarlılığı ("Güncelleme gerekli" durumunu teknik sorumlu kapatır);
@@ -91,7 +91,7 @@ public static partial class Fz
         }
     }
 
-    // --- 4) SEVKİYAT -----------------------------------------------------------------------------------
+    // --- SEVKİYAT -----------------------------------------------------------------------------------
 
     /// <summary>Sevkiyat kayıt öncesi: sevk edilmiş irsaliye geri alınamaz ve kalemleri değiştirilemez; iptalde
     /// denetim atlanır; müşteri–sipariş uyumu ve satır kilitleri (mamul lot / ürün uyumu / serbest bırakma / SKT /
@@ -175,7 +175,7 @@ public static partial class Fz
         }
     }
 
-    // --- 5) ŞİKÂYET / İSTENMEYEN ETKİ ------------------------------------------------------------------
+    // --- ŞİKÂYET / İSTENMEYEN ETKİ ------------------------------------------------------------------
 
     /// <summary>Şikâyet kayıt öncesi: TİTCK son tarih otomatik; lot–ürün uyumu; kapanış için kök neden, yüksek/ciddi
     /// kayıtlarda CAPA bağlı olmalı, ciddi istenmeyen etki bildirilmiş olmalı; kapanışta kapanış tarihi boşsa bugün.</summary>
@@ -218,7 +218,7 @@ public static partial class Fz
         }
     }
 
-    // --- 6) LOT ----------------------------------------------------------------------------------------
+    // --- LOT ----------------------------------------------------------------------------------------
 
     /// <summary>Lot numarası üretimi: B-yyMM-### (bulk) / {ürün kodu}-yyMMdd-## (mamul) / L-yyMMdd-### (ham/ambalaj).
     /// Çakışmaya karşı artırılır.</summary>

@@ -3,7 +3,7 @@ using System.Globalization;
 using CY.Arayuz;
 using CY.Veri;
 
-// 12 - İzlenebilirlik. Bir lot seç, iki yönde izi çıkar: ileri (lot → parti → mamul → müşteri)
+// İzlenebilirlik. Bir lot seç, iki yönde izi çıkar: ileri (lot → parti → mamul → müşteri)
 // ve geri (mamul → bulk → hammadde ve ambalaj lotları).
 // Geri çağırma tatbikatı: süre girilir, sonuç gmp_kayit'a (tur=mock_recall) yazılır.
 namespace Formuliz

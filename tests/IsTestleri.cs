@@ -2,7 +2,7 @@ using CY.Veri;
 
 namespace Formuliz.Tests;
 
-/// <summary>The jobs of JOBS.md, run through the calls the workshop, traceability and quality pages make.</summary>
+/// <summary>The program's jobs, run through the calls the workshop, traceability and quality pages make.</summary>
 public class IsTestleri {
     private static long Kullanici(Uygulama app) => app.Kullanicilar(false).Keys.First();
 
