@@ -54,10 +54,10 @@ namespace Formuliz {
             d.KaydetOnce("urun", (k, eski, app, kalemler) => Fz.UrunOnce(k, eski, app));
             d.DetayEk("urun", (k, app) => FzArayuz.UrunOzeti(k, app));
             d.SatirRengi("urun", (k, app) => {
-                string d2 = k.Metin("uts_durum");
+                string utsDurum = k.Metin("uts_durum");
                 // Yellow is shown only for active products that are unnotified or need an update;
                 // inactive products fall through to grey.
-                if ((d2 == "bildirilmedi" || d2 == "guncelleme_gerekli") && !k.Bos("aktif")) return "sari";
+                if ((utsDurum == "bildirilmedi" || utsDurum == "guncelleme_gerekli") && !k.Bos("aktif")) return "sari";
                 return k.Bos("aktif") ? "gri" : null;
             });
             // Formül: kg maliyet, silme kilidi, mevzuat sonucu
@@ -66,8 +66,8 @@ namespace Formuliz {
             d.KaydetSonra("formul", (k, eski, app, kalemler) => Fz.FormulSonra(k, eski, app));
             // Frozen and archived formulas cannot be deleted; draft and other states can.
             d.SilOnce("formul", (k, app) => {
-                string d2 = k.Metin("durum");
-                if (d2 == "dondurulmus" || d2 == "arsiv")
+                string durum = k.Metin("durum");
+                if (durum == "dondurulmus" || durum == "arsiv")
                     throw new Hata("Dondurulmuş / arşivlenmiş formül silinemez (ÜBD ve parti kayıtlarının kaynağıdır).");
             });
             d.DetayEk("formul", (k, app) => FzArayuz.FormulOzeti(k, app));
@@ -78,12 +78,12 @@ namespace Formuliz {
             d.KaydetSonra("siparis", (k, eski, app, kalemler) => Fz.SiparisSonra(k, eski, app));
             d.DetayEk("siparis", (k, app) => FzArayuz.SiparisMaliyeti(k, app));
             d.SatirRengi("siparis", (k, app) => {
-                string d2 = k.Metin("durum");
+                string durum = k.Metin("durum");
                 // Dates are compared as ordinal strings, which orders correctly only if both dates
                 // share a fixed sortable text format. An empty due date never counts as late.
-                if ((d2 == "onaylandi" || d2 == "uretimde" || d2 == "kismi_sevk") && !k.Bos("termin_tarihi") && string.CompareOrdinal(k.Metin("termin_tarihi"), Tr.Bugun()) < 0)
+                if ((durum == "onaylandi" || durum == "uretimde" || durum == "kismi_sevk") && !k.Bos("termin_tarihi") && string.CompareOrdinal(k.Metin("termin_tarihi"), Tr.Bugun()) < 0)
                     return "kirmizi";
-                return d2 is "kaybedildi" or "iptal" or "kapandi" ? "gri" : null;
+                return durum is "kaybedildi" or "iptal" or "kapandi" ? "gri" : null;
             });
             // Lot ve stok hareketleri
             d.KaydetOnce("lot", (k, eski, app, kalemler) => Fz.LotOnce(k, eski, app));

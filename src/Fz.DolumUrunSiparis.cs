@@ -185,12 +185,12 @@ public static partial class Fz
                 urun.Id);
             aciklama = formulId != 0 ? "dondurulmamış formülden" : "formül yok";
         }
-        var bulkKg = formulId != 0 ? FormulKgMaliyet(app, formulId) : 0m;
-        var dolumBazKg = urun.Ondalik("hedef_dolum_g");
+        var kgMaliyet = formulId != 0 ? FormulKgMaliyet(app, formulId) : 0m;
+        var hedefDolumG = urun.Ondalik("hedef_dolum_g");
         var kayip = app.SektorAyarOndalik("bulk_kayip_yuzde", 2m);
         // The fill target is in grams and the formula cost per kg. Example: 50 TL/kg × 250 g /
         // 1000 × 1.02 at 2 % loss = 12.75 TL.
-        var bulkMaliyet = bulkKg * dolumBazKg / 1000m * (1 + kayip / 100);
+        var bulkMaliyet = kgMaliyet * hedefDolumG / 1000m * (1 + kayip / 100);
         var ambalaj = 0m;
         foreach (var m in app.Db.Satirlar("SELECT * FROM `urun_ambalaj` WHERE `urun_id` = ?", urun.Id))
         {
@@ -206,7 +206,7 @@ public static partial class Fz
         // setting says otherwise.
         var genelGider = uretim * app.SektorAyarOndalik("genel_gider_yuzde", 15m) / 100m;
         return new UrunMaliyeti(
-            bulkKg,
+            kgMaliyet,
             Yuvarla(bulkMaliyet, 4),
             Yuvarla(ambalaj, 4),
             Yuvarla(iscilik, 4),
@@ -228,14 +228,14 @@ public static partial class Fz
         var toplamFiyat = 0m;
         var birimler = new List<decimal>();
         // Aynı ürün birden fazla kalemde varsa ürün kaydı bir kez okunur.
-        var urunMaliyetleri = new Dictionary<long, Kayit>();
+        var urunler = new Dictionary<long, Kayit>();
         foreach (var k in kalemler)
         {
             var urunId = k.Tam("urun_id");
             Kayit? urun = null;
             // Only product rows are cached; UrunMaliyet still runs again for every line.
-            if (urunId != 0 && !urunMaliyetleri.TryGetValue(urunId, out urun))
-                urunMaliyetleri[urunId] = urun = Satir(app, "urun", urunId)!;
+            if (urunId != 0 && !urunler.TryGetValue(urunId, out urun))
+                urunler[urunId] = urun = Satir(app, "urun", urunId)!;
             var birim = urun != null ? UrunMaliyet(app, urun).Toplam : 0m;
             // One entry per line, in the same order as kalemler, so SiparisSonra can match them by
             // index; lines without a product get 0.
@@ -257,12 +257,12 @@ public static partial class Fz
     {
         // Unsaved lines take precedence; otherwise stored lines are used, or none for a new
         // record.
-        var kalemRows = kalemler ?? (eski != null ? app.Kalemler("siparis", eski.Id) : new List<Kayit>());
-        var hesap = SiparisHesap(app, kalemRows, k.Ondalik("kurulum_maliyeti"));
+        var kalemSatirlari = kalemler ?? (eski != null ? app.Kalemler("siparis", eski.Id) : new List<Kayit>());
+        var hesap = SiparisHesap(app, kalemSatirlari, k.Ondalik("kurulum_maliyeti"));
         k["maliyet_toplam"] = hesap.Maliyet;
         k["kar_yuzde"] = hesap.Kar;
         k["ara_toplam"] = hesap.Ara;
-        k["toplam_adet"] = kalemRows.Sum(x => x.Tam("adet"));
+        k["toplam_adet"] = kalemSatirlari.Sum(x => x.Tam("adet"));
         if (k.Tam("yonetici_onayi") == 1 && (eski?.Tam("yonetici_onayi") ?? 0) != 1)
         {
             // The admin check applies only when a user is logged in; without a user the approval
@@ -291,12 +291,12 @@ public static partial class Fz
     /// maliyetinden yeniden yazar; ardından sevk durumunu yeniler.</summary>
     public static void SiparisSonra(Kayit k, Kayit? eski, Uygulama app)
     {
-        var kalemRows = app.Kalemler("siparis", k.Id);
+        var kalemSatirlari = app.Kalemler("siparis", k.Id);
         // Setup cost is passed as 0 because only per-unit figures are used here.
-        var hesap = SiparisHesap(app, kalemRows, 0m);
-        for (var i = 0; i < kalemRows.Count; i++)
+        var hesap = SiparisHesap(app, kalemSatirlari, 0m);
+        for (var i = 0; i < kalemSatirlari.Count; i++)
         {
-            var kalem = kalemRows[i];
+            var kalem = kalemSatirlari[i];
             var birim = Yuvarla(i < hesap.Birimler.Count ? hesap.Birimler[i] : 0m, 4);
             var tutar = Yuvarla(birim * kalem.Ondalik("adet"), 2);
             var kar = birim > 0 ? Yuvarla((kalem.Ondalik("birim_fiyat") / birim - 1) * 100, 2) : 0m;

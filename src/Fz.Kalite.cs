@@ -149,16 +149,16 @@ public static partial class Fz
             k["sonraki_kontrol"] = degerli.Count > 0 ? QcSonraki(degerli) : null;
             if (k.Bos("stabilite_baslangic")) k["stabilite_baslangic"] = k.MetinVeyaNull("numune_tarihi") ?? Tr.Bugun();
         }
-        var eAslen = Ms(eski, "karar", "beklemede");
-        var y = Ms(k, "karar", "beklemede");
-        if (y != eAslen)
+        var eskiKarar = Ms(eski, "karar", "beklemede");
+        var yeniKarar = Ms(k, "karar", "beklemede");
+        if (yeniKarar != eskiKarar)
         {
             // Changing a decision that has already been given is limited to the technical
             // responsible role; a first decision may also be given by quality staff.
-            if (eAslen != "beklemede" && !Yetkili(app, "teknik_sorumlu")) throw new Hata("Verilmiş kalite kararını yalnızca teknik sorumlu değiştirebilir.");
-            if (y != "beklemede" && !Yetkili(app, "kalite", "teknik_sorumlu")) throw new Hata("Kalite kararını kalite laboratuvarı ya da teknik sorumlu verir.");
-            if (y == "uygun" && k.Tam("oos_var") == 1) throw new Hata("Spesifikasyon dışı (OOS) sonuç varken karar \"Uygun\" olamaz; \"Uygun değil\" ya da \"Şartlı\" seçin.");
-            if (y == "uygun" && ud.Contains("bekliyor")) throw new Hata("Sonucu girilmemiş parametre var; tüm parametreler değerlendirilmeden \"Uygun\" kararı verilemez.");
+            if (eskiKarar != "beklemede" && !Yetkili(app, "teknik_sorumlu")) throw new Hata("Verilmiş kalite kararını yalnızca teknik sorumlu değiştirebilir.");
+            if (yeniKarar != "beklemede" && !Yetkili(app, "kalite", "teknik_sorumlu")) throw new Hata("Kalite kararını kalite laboratuvarı ya da teknik sorumlu verir.");
+            if (yeniKarar == "uygun" && k.Tam("oos_var") == 1) throw new Hata("Spesifikasyon dışı (OOS) sonuç varken karar \"Uygun\" olamaz; \"Uygun değil\" ya da \"Şartlı\" seçin.");
+            if (yeniKarar == "uygun" && ud.Contains("bekliyor")) throw new Hata("Sonucu girilmemiş parametre var; tüm parametreler değerlendirilmeden \"Uygun\" kararı verilemez.");
             k["karar_veren"] = Uid(app);
             // The decision time is renewed unless the user entered a new one different from the
             // old stored value.
@@ -182,10 +182,10 @@ public static partial class Fz
             if (degerli[i].Metin("uygun") != kalemler[i].Metin("uygun"))
                 Guncelle(app, "kalite_analiz_kalem", new Kayit { { "uygun", degerli[i]["uygun"] } }, degerli[i].Id);
         var oos = degerli.Any(s => s.Metin("uygun") == "uygun_degil") ? 1L : 0;
-        var baglanti = new Kayit();
-        if (k.Tam("oos_var") != oos) baglanti["oos_var"] = oos;
-        if (k.Metin("analiz_turu") == "stabilite") { var sonraki = QcSonraki(degerli); if (sonraki != k.MetinVeyaNull("sonraki_kontrol")) baglanti["sonraki_kontrol"] = sonraki; }
-        if (baglanti.Count > 0) Guncelle(app, "kalite_analiz", baglanti, id);
+        var degisiklik = new Kayit();
+        if (k.Tam("oos_var") != oos) degisiklik["oos_var"] = oos;
+        if (k.Metin("analiz_turu") == "stabilite") { var sonraki = QcSonraki(degerli); if (sonraki != k.MetinVeyaNull("sonraki_kontrol")) degisiklik["sonraki_kontrol"] = sonraki; }
+        if (degisiklik.Count > 0) Guncelle(app, "kalite_analiz", degisiklik, id);
         // A lot is rejected only on the change into "uygun_degil" and only from quarantine or
         // approved status, so repeated saves do not write the rejection again.
         if (k.Metin("karar") == "uygun_degil" && eski?.Metin("karar") != "uygun_degil" && !k.Bos("lot_id"))

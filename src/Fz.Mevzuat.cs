@@ -26,9 +26,9 @@ public static partial class Fz
     public static List<CY.Veri.Kayit> SpecSatirlari(string metin)
     {
         var liste = new List<CY.Veri.Kayit>();
-        foreach (var ham0 in metin.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n'))
+        foreach (var hamSatir in metin.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n'))
         {
-            var p = ham0.Split(';').Select(x => x.Trim()).ToArray();
+            var p = hamSatir.Split(';').Select(x => x.Trim()).ToArray();
             // Blank lines are skipped, and so are lines with an empty first field. Missing
             // trailing fields become empty strings.
             if (p.Length == 0 || p[0].Length == 0) continue;
@@ -141,7 +141,7 @@ public static partial class Fz
     public static MevzuatSonucu Mevzuat(CY.Veri.Uygulama app,
         IReadOnlyList<CY.Veri.Kayit> satirlar, CY.Veri.Kayit? urun)
     {
-        const int TehlikeMarji = 100;
+        const int GuvenlilikMarji = 100;
         var baglam = BaglamAl(urun);
         var agizUrunu = urun?.Metin("kategori") == "agiz_dis" || baglam.Bolge == "agiz";
 
@@ -151,25 +151,25 @@ public static partial class Fz
         foreach (var k in app.Db.Satirlar("SELECT * FROM `madde_kisit` WHERE `aktif` = 1"))
         {
             var anahtar = Norm(k.Metin("inci_adi"));
-            if (!inciIdx.TryGetValue(anahtar, out var kokan)) inciIdx[anahtar] = kokan = [];
-            kokan.Add(k);
+            if (!inciIdx.TryGetValue(anahtar, out var inciKisitlari)) inciIdx[anahtar] = inciKisitlari = [];
+            inciKisitlari.Add(k);
             var cas = k.Metin("cas_no").Trim();
             if (cas.Length > 0)
             {
-                if (!casIdx.TryGetValue(cas, out var kCokan)) casIdx[cas] = kCokan = [];
-                kCokan.Add(k);
+                if (!casIdx.TryGetValue(cas, out var casKisitlari)) casIdx[cas] = casKisitlari = [];
+                casKisitlari.Add(k);
             }
         }
         List<CY.Veri.Kayit> Bul(string inci, string cas)
         {
-            var kok = new List<CY.Veri.Kayit>();
+            var bulunanlar = new List<CY.Veri.Kayit>();
             var gorulen = new HashSet<long>();
             // CAS matches come first, then INCI matches. The id set removes restrictions found by
             // both keys, so each restriction is evaluated once.
             foreach (var k in (cas.Length > 0 && casIdx.TryGetValue(cas, out var ce) ? ce : [])
                              .Concat(inciIdx.TryGetValue(Norm(inci), out var ie) ? ie : []))
-                if (gorulen.Add(k.Id)) kok.Add(k);
-            return kok;
+                if (gorulen.Add(k.Id)) bulunanlar.Add(k);
+            return bulunanlar;
         }
 
         // 1) Formülü INCI bazında topla; parfümü kendi içindeki bileşenlere aç.
@@ -336,15 +336,15 @@ public static partial class Fz
                 // the concentration fraction, times the absorption fraction, divided by 60 kg.
                 // Example: 1.54 g at retention 1, 0.5 %, dap 100: 1540 × 0.005 × 1 / 60 ≈ 0.128;
                 // NOAEL 10 gives MoS ≈ 78, which is below 100.
-                decimal ist = mosPay.Value * 1000m * (mad.C / 100m) * (dap / 100m) / 60m;   // mg/kg/gün
-                decimal? mos = ist > 0 ? noaelMg.Value / ist : null;
-                mosListesi.Add(new MosSatiri(mad.Inci, mad.C, noaelMg.Value, dap, ist, mos));
+                decimal sed = mosPay.Value * 1000m * (mad.C / 100m) * (dap / 100m) / 60m;   // mg/kg/gün
+                decimal? mos = sed > 0 ? noaelMg.Value / sed : null;
+                mosListesi.Add(new MosSatiri(mad.Inci, mad.C, noaelMg.Value, dap, sed, mos));
                 if (mos is not null) enDusukMos = enDusukMos is null ? mos : Math.Min(enDusukMos.Value, mos.Value);
                 // Only a positive MoS below the margin raises a warning. A null MoS (zero
                 // exposure) is recorded in the list but not flagged.
-                if (mos is > 0 and < TehlikeMarji)
+                if (mos is > 0 and < GuvenlilikMarji)
                     sorunlar.Add(("uyari",
-                        $"{mad.Inci}: MoS ön hesabı {CY.Veri.Tr.SayiBicim(mos.Value, 0)} (< {TehlikeMarji}); güvenlilik değerlendiricisine bildirin."));
+                        $"{mad.Inci}: MoS ön hesabı {CY.Veri.Tr.SayiBicim(mos.Value, 0)} (< {GuvenlilikMarji}); güvenlilik değerlendiricisine bildirin."));
             }
         }
         // An empty formula skips the total check. Otherwise a deviation above 0.001 points is a

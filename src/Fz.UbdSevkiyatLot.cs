@@ -227,15 +227,15 @@ public static partial class Fz
         // Without a receipt date the current clock date forms the prefix.
         var tarih = CY.Veri.Cevir.Tarih(Gun(lot["kabul_tarihi"])) ?? CY.Veri.Saat.Simdi;
         string onek;
-        int artis;
+        int hane;
         switch (Ms(lot, "lot_turu", "hammadde"))
         {
             case "bulk":
-                onek = "B-" + tarih.ToString("yyMM", Inv) + "-"; artis = 3; break;
+                onek = "B-" + tarih.ToString("yyMM", Inv) + "-"; hane = 3; break;
             case "mamul":
-                onek = (Satir(app, "urun", lot["urun_id"])?.MetinVeyaNull("kod") ?? "UR") + "-" + tarih.ToString("yyMMdd", Inv) + "-"; artis = 2; break;
+                onek = (Satir(app, "urun", lot["urun_id"])?.MetinVeyaNull("kod") ?? "UR") + "-" + tarih.ToString("yyMMdd", Inv) + "-"; hane = 2; break;
             default:
-                onek = "L-" + tarih.ToString("yyMMdd", Inv) + "-"; artis = 3; break;
+                onek = "L-" + tarih.ToString("yyMMdd", Inv) + "-"; hane = 3; break;
         }
         // The counter starts after the number of existing numbers with this prefix, then steps
         // until one is free; e.g. with B-2403-001 and -002 present the first try is B-2403-003.
@@ -243,7 +243,7 @@ public static partial class Fz
         string no;
         // The width is a minimum only: after 999 (or 99 for finished goods) the number grows a
         // digit instead of wrapping.
-        do { no = onek + sayac.ToString("D" + artis, Inv); sayac++; }
+        do { no = onek + sayac.ToString("D" + hane, Inv); sayac++; }
         while (app.Say("lot", new() { ["lot_no"] = no }) > 0);
         return no;
     }
@@ -321,9 +321,9 @@ public static partial class Fz
         {
             // The checklist runs on a copy carrying the stored id, so the analysis lookup finds
             // this lot's QC records while the unsaved field values are judged.
-            var bicim = k.Kopya();
-            bicim["id"] = eski.Id;
-            var eksikler = SerbestBirakmaEksikleri(app, bicim);
+            var kopya = k.Kopya();
+            kopya["id"] = eski.Id;
+            var eksikler = SerbestBirakmaEksikleri(app, kopya);
             if (eksikler.Count > 0)
                 throw new Hata("Lot serbest bırakılamaz: " + string.Join("; ", eksikler) + ".");
             k["serbest_birakan"] = Uid(app);
@@ -433,9 +433,9 @@ public static partial class Fz
     }
 
     /// <summary>Stok defterine hareket yaz.</summary>
-    public static void HareketYaz(Uygulama app, long lotId, string tur, decimal miktar, string kaynakV, long? kaynakId, string aciklama, string? zaman = null)
+    public static void HareketYaz(Uygulama app, long lotId, string tur, decimal miktar, string kaynakVarlik, long? kaynakId, string aciklama, string? zaman = null)
         => KalemEkle(app, "lot_hareket", new() { ["lot_id"] = lotId, ["tarih_saat"] = zaman ?? CY.Veri.Tr.Simdi(), ["tur"] = tur,
-            ["miktar"] = Yuvarla(miktar, 3), ["kaynak_varlik"] = kaynakV, ["kaynak_id"] = kaynakId, ["aciklama"] = aciklama });
+            ["miktar"] = Yuvarla(miktar, 3), ["kaynak_varlik"] = kaynakVarlik, ["kaynak_id"] = kaynakId, ["aciklama"] = aciklama });
 
     /// <summary>Elle stok hareketi: kayıtlı hareket değiştirilemez; yalnızca elle girilebilen türler kabul edilir;
     /// sayım düzeltmesi dışındakiler çıkış olarak yazılır; kalan eksiye düşemez; müşteriye iade yalnızca emanet lotta;

@@ -142,12 +142,12 @@ public static partial class Fz
         }
 
         // Tolerans — düzenlemede de her zaman güncel malzeme/ekipman sınıfından
-        var galan = Satir(app, "ekipman", k["terazi_id"]);
+        var terazi = Satir(app, "ekipman", k["terazi_id"]);
         foreach (var s in app.Kalemler("uretim_emri", id))
         {
             var malz = Satir(app, "malzeme", s["malzeme_id"]);
             var teorik = s.Ondalik("teorik_kg");
-            var tol = Tolerans(malz, galan, teorik);
+            var tol = Tolerans(malz, terazi, teorik);
             var okunan = s.Ondalik("tartilan_kg");
             // The tiny epsilon stops a deviation that equals the tolerance exactly from being
             // flagged through decimal residue. Only lines with both a reading and a theoretical
@@ -211,7 +211,7 @@ public static partial class Fz
     public static void PartiKapat(Uygulama app, Kayit emir)
     {
         var id = emir.Id;
-        var btn = emir.MetinVeyaNull("bitis_zamani") ?? Tr.Simdi();
+        var bitis = emir.MetinVeyaNull("bitis_zamani") ?? Tr.Simdi();
 
         // Ham madde stok çıkışı
         foreach (var s in app.Kalemler("uretim_emri", id))
@@ -221,7 +221,7 @@ public static partial class Fz
                 // Consumption is booked as a negative movement at the finish time. The lot is then
                 // refreshed so its remaining quantity reflects the movement.
                 HareketYaz(app, s.Tam("lot_id"), "tartim_tuketim", -s.Ondalik("tartilan_kg"),
-                    "uretim_emri", id, emir.Metin("parti_no") + " tartımı", btn);
+                    "uretim_emri", id, emir.Metin("parti_no") + " tartımı", bitis);
                 LotYenile(app, s.Tam("lot_id"));
             }
         }
@@ -230,10 +230,10 @@ public static partial class Fz
         var lotId = app.Kaydet("lot", new Kayit
         {
             ["lot_no"] = emir["parti_no"], ["lot_turu"] = "bulk", ["urun_id"] = emir.Tam("urun_id"),
-            ["kabul_tarihi"] = Gun(btn), ["giris_miktari"] = emir.Ondalik("gerceklesen_bulk_kg"), ["birim"] = "kg",
+            ["kabul_tarihi"] = Gun(bitis), ["giris_miktari"] = emir.Ondalik("gerceklesen_bulk_kg"), ["birim"] = "kg",
             ["uretim_emri_id"] = id, ["sahip"] = "firma",
             ["depo_yeri"] = "Bulk bekleme alanı",
-            ["gecerlilik_tarihi"] = Tr.TarihEkle(Gun(btn), (int)app.SektorAyarTam("bulk_bekleme_gun", 30), "day"),
+            ["gecerlilik_tarihi"] = Tr.TarihEkle(Gun(bitis), (int)app.SektorAyarTam("bulk_bekleme_gun", 30), "day"),
         }, secenek: KaydetSecenek.SessizSecenek);
         // Links the new bulk lot back to the order. DolumOnce later reads this lot's
         // uretim_emri_id.
@@ -245,21 +245,21 @@ public static partial class Fz
         }
 
         // Otomatik bulk kalite analizi — formül spesifikasyonlarıyla
-        var f2 = Satir(app, "formul", emir["formul_id"]);
+        var formul = Satir(app, "formul", emir["formul_id"]);
         // Trimming spaces and slashes removes the bare " / " left when both colour and odour are
         // empty, so the default text is used.
-        var renkKoku = ((f2?.Metin("renk_tanim") ?? "") + " / " + (f2?.Metin("koku") ?? "")).Trim(' ', '/');
+        var renkKoku = ((formul?.Metin("renk_tanim") ?? "") + " / " + (formul?.Metin("koku") ?? "")).Trim(' ', '/');
         var spek = new List<Kayit>
         {
-            new() { ["parametre"] = "Görünüm", ["spec_metin"] = f2?.MetinVeyaNull("gorunum") ?? "Standarda uygun" },
+            new() { ["parametre"] = "Görünüm", ["spec_metin"] = formul?.MetinVeyaNull("gorunum") ?? "Standarda uygun" },
             new() { ["parametre"] = "Renk / koku", ["spec_metin"] = renkKoku.Length > 0 ? renkKoku : "Standarda uygun" },
-            new() { ["parametre"] = "pH", ["spec_min"] = f2?["ph_min"], ["spec_max"] = f2?["ph_max"] },
-            new() { ["parametre"] = "Viskozite", ["birim"] = "cP", ["spec_min"] = f2?["visk_min"], ["spec_max"] = f2?["visk_max"] },
+            new() { ["parametre"] = "pH", ["spec_min"] = formul?["ph_min"], ["spec_max"] = formul?["ph_max"] },
+            new() { ["parametre"] = "Viskozite", ["birim"] = "cP", ["spec_min"] = formul?["visk_min"], ["spec_max"] = formul?["visk_max"] },
         };
         app.Kaydet("kalite_analiz", new Kayit
         {
             ["analiz_turu"] = "bulk", ["lot_id"] = lotId, ["urun_id"] = emir.Tam("urun_id"), ["formul_id"] = emir.Tam("formul_id"),
-            ["numune_tarihi"] = Gun(btn), ["karar"] = "beklemede",
+            ["numune_tarihi"] = Gun(bitis), ["karar"] = "beklemede",
             ["aciklama"] = emir.Metin("parti_no") + " parti kapanışında otomatik açıldı.",
         }, secenek: new KaydetSecenek { Sessiz = true, Denetim = false }, kalemler: spek);
     }
@@ -444,18 +444,18 @@ public static partial class Fz
         k["t2_hata"] = (long)nm.T2;
         k["net_sonuc"] = nm.Sonuc;
         // Aşırı dolum maliyeti — formül kg maliyeti üzerinden net fazlası
-        var fazlaKg = 0m;
+        var kgMaliyet = 0m;
         if (nm.Ortalama is not null && nm.Ortalama > nm.Qn && !k.Bos("uretim_emri_id"))
         {
             var ue = Satir(app, "uretim_emri", k["uretim_emri_id"]);
-            fazlaKg = ue != null ? FormulKgMaliyet(app, ue.Tam("formul_id")) : 0m;
+            kgMaliyet = ue != null ? FormulKgMaliyet(app, ue.Tam("formul_id")) : 0m;
         }
 
         // Overfill cost is the grams above Qn, converted to kg, times the formula cost per kg and
         // the filled units. A mean at or below Qn costs 0. The result is null when there are no
         // measurements.
         k["fazla_dolum_maliyet"] = nm.Ortalama is decimal o
-            ? Yuvarla(Math.Max(0m, o - nm.Qn) / 1000m * fazlaKg * k.Tam("dolulan_adet"), 2) : null;
+            ? Yuvarla(Math.Max(0m, o - nm.Qn) / 1000m * kgMaliyet * k.Tam("dolulan_adet"), 2) : null;
         if (nm.Asiri)
         {
             app.Bildir("uyari", "Aşırı dolum: ortalama net " + Tr.SayiKisa(nm.Ortalama, 2) + " g, Qn " + Tr.SayiKisa(nm.Qn, 2) + " g (+%" + Tr.SayiKisa(app.SektorAyar("max_fazla_dolum_yuzde", 3), 4) + " sınırı aşıldı).");
@@ -505,10 +505,10 @@ public static partial class Fz
     /// <summary>Ambalaj malzeme sarfı ile verilen, kullanılan, fire ve iade miktarları mutabakata tabi tutulur.</summary>
     public static void MutabakatDenetle(Uygulama app, Kayit emir, IReadOnlyList<Kayit> satirlar, Kayit urun)
     {
-        var reçete = new Dictionary<long, Kayit>(); // malzeme_id ile ürün_ambalaj — basılı ve adet_birim için
+        var recete = new Dictionary<long, Kayit>(); // malzeme_id ile ürün_ambalaj — basılı ve adet_birim için
         foreach (var x in app.Db.Satirlar("SELECT * FROM `urun_ambalaj` WHERE `urun_id` = ?", urun.Id))
         {
-            reçete[x.Tam("malzeme_id")] = x;
+            recete[x.Tam("malzeme_id")] = x;
         }
 
         var siparis = Satir(app, "siparis", emir["siparis_id"]);
@@ -525,7 +525,7 @@ public static partial class Fz
             var fark = ver - satir.Tam("kullanilan_adet") - satir.Tam("fire_adet") - satir.Tam("iade_adet");
             // A line counts as printed if either the line itself or the product recipe marks it
             // so.
-            var basili = satir.Tam("basili") == 1 || (reçete.TryGetValue(malId, out var x) && x.Tam("basili") == 1);
+            var basili = satir.Tam("basili") == 1 || (recete.TryGetValue(malId, out var x) && x.Tam("basili") == 1);
             if (basili && fark != 0)
             {
                 throw new Hata("Ambalaj mutabakatı: " + ad + " basılı malzeme, fark sıfır olmalı (fark: " + fark.ToString(Inv) + "). Sayımı düzeltin ya da sapma kaydı açın.");
@@ -538,7 +538,7 @@ public static partial class Fz
 
             // Used quantity must cover finished units × units per product. The 0.0001 slack allows
             // for fractional per-unit amounts.
-            if (reçete.TryGetValue(malId, out var r) && satir.Tam("kullanilan_adet") + 0.0001m < mamul * r.Ondalik("adet_birim"))
+            if (recete.TryGetValue(malId, out var r) && satir.Tam("kullanilan_adet") + 0.0001m < mamul * r.Ondalik("adet_birim"))
             {
                 throw new Hata(ad + ": kullanılan " + satir.Tam("kullanilan_adet").ToString(Inv) + " adet, " + mamul.ToString(Inv) + " mamul için en az " + Tr.SayiKisa(mamul * r.Ondalik("adet_birim"), 4) + " adet gerekir.");
             }

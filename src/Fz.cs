@@ -184,10 +184,10 @@ public static partial class Fz
 
         if (iz.Mamuller.Count > 0)
         {
-            var mh = iz.Mamuller.Cast<object?>().ToList();
+            var mamulIdler = iz.Mamuller.Cast<object?>().ToList();
             iz.Sevkler = app.Db.Satirlar(
                 "SELECT sk.*, s.`no` AS sevk_no, s.`cari_id`, s.`sevk_tarihi` FROM `sevkiyat_kalem` sk " +
-                "JOIN `sevkiyat` s ON s.`id` = sk.`sevkiyat_id` WHERE sk.`lot_id` IN (" + In(mh.Count) + ") AND s.`durum` = 'sevk_edildi' ORDER BY s.`sevk_tarihi`", mh);
+                "JOIN `sevkiyat` s ON s.`id` = sk.`sevkiyat_id` WHERE sk.`lot_id` IN (" + In(mamulIdler.Count) + ") AND s.`durum` = 'sevk_edildi' ORDER BY s.`sevk_tarihi`", mamulIdler);
             foreach (var s in iz.Sevkler)
             {
                 iz.Piyasadaki += s.Tam("adet");
@@ -197,7 +197,7 @@ public static partial class Fz
                 else iz.Musteriler[i] = (c, iz.Musteriler[i].Adet + s.Tam("adet"));
             }
 
-            iz.Stokta = app.Db.DegerOndalik("SELECT COALESCE(SUM(`kalan_miktar`),0) FROM `lot` WHERE `id` IN (" + In(mh.Count) + ")", mh);
+            iz.Stokta = app.Db.DegerOndalik("SELECT COALESCE(SUM(`kalan_miktar`),0) FROM `lot` WHERE `id` IN (" + In(mamulIdler.Count) + ")", mamulIdler);
         }
 
         return iz;
@@ -380,9 +380,9 @@ public static partial class Fz
         var liste = new List<Fz.EmanetSatiri>();
         foreach (var d in satirlar)
         {
-            var cariId = d.Tam("sahip_cari_id"); var malzeme = d.Tam("malzeme_id");
-            var r = liste.FirstOrDefault(e => e.CariId == cariId && e.MalzemeId == malzeme);
-            if (r is null) liste.Add(r = new() { CariId = cariId, MalzemeId = malzeme });
+            var cariId = d.Tam("sahip_cari_id"); var malzemeId = d.Tam("malzeme_id");
+            var r = liste.FirstOrDefault(e => e.CariId == cariId && e.MalzemeId == malzemeId);
+            if (r is null) liste.Add(r = new() { CariId = cariId, MalzemeId = malzemeId });
             var toplam = d.Ondalik("toplam");
             switch (d.Metin("tur"))
             {

@@ -68,14 +68,14 @@ public static class FzBelgeler
         BelgeServisi.TabloYaz(b, ["#", "Faz", "Malzeme", "Lot", "Teorik kg", "Tartılan kg", "Tol. %", "Tartan", "Kontrol", "Zaman"], rows, [0, 4, 5, 6]);
         // The instruction text is split into one step per non-empty line; carriage returns are
         // dropped first so Windows and Unix line ends give the same steps.
-        var prosesAdimiCizgi = (f?.Metin("proses_talimati") ?? string.Empty).Replace("\r", string.Empty, StringComparison.Ordinal).Split('\n')
+        var prosesAdimlari = (f?.Metin("proses_talimati") ?? string.Empty).Replace("\r", string.Empty, StringComparison.Ordinal).Split('\n')
             .Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
         // The instruction section is printed only when at least one step line remains.
-        if (prosesAdimiCizgi.Count > 0)
+        if (prosesAdimlari.Count > 0)
         {
             b.Bolum("Proses talimatı");
             BelgeServisi.TabloYaz(b, ["#", "Adım", "Saat", "Paraf"],
-                prosesAdimiCizgi.Select((a, i) => (IReadOnlyList<string>)[(i + 1).ToString(Inv), a, "            ", "              "]), [0], null, 26f);
+                prosesAdimlari.Select((a, i) => (IReadOnlyList<string>)[(i + 1).ToString(Inv), a, "            ", "              "]), [0], null, 26f);
         }
         if (!string.IsNullOrWhiteSpace(e.Metin("proses_notu")))
         {

@@ -131,11 +131,11 @@ public static class TeraziOkuyucu
         (string? ad, int baud) = AyarCoz(seriPortAyari);
         if (ad is null)
         {
-            List<string> port = Portlar();
-            if (port.Count == 0)
+            List<string> portlar = Portlar();
+            if (portlar.Count == 0)
                 throw new InvalidOperationException(
                     "Bilgisayarda seri port (COM) bulunamadı. Terazi kablosunu takın ya da değeri elle girin.");
-            ad = port[0];
+            ad = portlar[0];
         }
 
         using SafeFileHandle dosya = CreateFileW(@"\\.\" + ad, GenericRead | GenericWrite, 0u,
