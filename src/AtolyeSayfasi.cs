@@ -29,13 +29,13 @@ public static class AtolyeSayfasi
             // Operators see only orders assigned to them. Other roles get no filter. A null user
             // id becomes 0, which matches no operator.
             Kosul f = operatorMu ? new() { ["operator"] = uid.GetValueOrDefault() } : new();
-            var cart = new List<UIElement>();
+            var kartlar = new List<UIElement>();
             // Each list is capped at 30 rows and sorted by the earliest planned date.
             foreach (var emir in app.Listele("uretim_emri", f + new Kosul { ["durum"] = new[] { "planlandi", "tartimda", "uretimde" } }, "planlanan_tarih ASC", 30))
             {
                 // The id is copied into a local so each button's closure keeps its own order.
                 long eid = emir.Id;
-                cart.Add(Ui.Kart(Ui.Dikey(8,
+                kartlar.Add(Ui.Kart(Ui.Dikey(8,
                     Ui.Kalin(app.GorunumAdi("urun", emir.Tam("urun_id"))),
                     Ui.Yazi($"{Tr.SayiKisa(emir["parti_kg"], 1)} kg · {Tr.TarihBicim(emir["planlanan_tarih"])}", false, 13),
                     Ui.Yazi(app.GorunumAdi("ekipman", emir.Tam("kazan_id")), true, 13),
@@ -45,14 +45,14 @@ public static class AtolyeSayfasi
             foreach (var dolum in app.Listele("dolum_emri", f + new Kosul { ["durum"] = new[] { "planlandi", "dolumda" } }, "dolum_tarihi ASC", 30))
             {
                 long did = dolum.Id;
-                cart.Add(Ui.Kart(Ui.Dikey(8,
+                kartlar.Add(Ui.Kart(Ui.Dikey(8,
                     Ui.Kalin(app.GorunumAdi("urun", dolum.Tam("urun_id"))),
                     Ui.Yazi($"{Tr.SayiBicim(dolum["planlanan_adet"], 0)} adet · {Tr.TarihBicim(dolum["dolum_tarihi"])}", false, 13),
                     Ui.Yazi($"Bulk: {app.GorunumAdi("lot", dolum.Tam("bulk_lot_id"))}", true, 13),
                     Ui.SecimRozeti(app, "dolum_emri", "durum", dolum["durum"]),
                     Ui.Buton("Dolum", "ana", "damla", () => ArayuzUzantilari.Git(b, "atolye", new { v = "dolum_emri", id = did }))), $"Dolum {dolum.Metin("no")}"));
             }
-            UIElement liste = cart.Count > 0 ? Ui.Izgara(cart) : Ui.Kart(Ui.Bos("Size atanmış açık üretim ya da dolum emri yok.", "baret"));
+            UIElement liste = kartlar.Count > 0 ? Ui.Izgara(kartlar) : Ui.Kart(Ui.Bos("Size atanmış açık üretim ya da dolum emri yok.", "baret"));
             return new SayfaIcerigi(liste, null)
             {
                 AltBaslik = "Açık parti ve dolum emirleri"
@@ -77,11 +77,11 @@ public static class AtolyeSayfasi
             Ui.Buton("Kayıt detayı", "hayalet", "goz", () => Gezgin.Ac(v, id))
         };
 
-        void Calistir(Action is_, string basari)
+        void Calistir(Action islem, string basari)
         {
             // If the transaction fails, Dene handles the error. No success notice, broadcast or
             // refresh follows, so the inputs keep what the user typed.
-            if (!FzArayuz.Dene(app, () => app.Db.Islem(is_))) return;
+            if (!FzArayuz.Dene(app, () => app.Db.Islem(islem))) return;
             app.Bildir("basari", basari);
             KayitIslemleri.Duyur(v, id);
             // Lots are broadcast with id 0 because a save can change stock on several lots.
@@ -289,8 +289,8 @@ public static class AtolyeSayfasi
                 if (tartimli)
                 {
                     // A selected value of 0 means nothing is selected and is stored as null.
-                    long lo = Cevir.Tam(g.Lot?.SeciliDeger);
-                    k["lot_id"] = lo != 0 ? lo : null;
+                    long lotId = Cevir.Tam(g.Lot?.SeciliDeger);
+                    k["lot_id"] = lotId != 0 ? lotId : null;
                     decimal? okunan = g.Kg?.Deger;
                     // The weigher and weigh time are set only when the entered value really
                     // differs from the stored one. Saving again with the same value keeps the
@@ -306,8 +306,8 @@ public static class AtolyeSayfasi
                     // stored checker is left unchanged.
                     if (g.Kontrol != null)
                     {
-                        long ko = Cevir.Tam(g.Kontrol.SeciliDeger);
-                        k["kontrol_eden"] = ko != 0 ? ko : null;
+                        long kontrolEdenId = Cevir.Tam(g.Kontrol.SeciliDeger);
+                        k["kontrol_eden"] = kontrolEdenId != 0 ? kontrolEdenId : null;
                     }
                 }
                 liste.Add(k);
@@ -501,9 +501,9 @@ public static class AtolyeSayfasi
                 // lost.
                 if (!s.Bos("lot_id") && secenekler.All(x => x.Deger != s.Metin("lot_id")))
                     secenekler.Add(new SecimOgesi(s.Metin("lot_id"), app.GorunumAdi("lot", s.Tam("lot_id"))));
-                var seri = Ui.Secim(null, secenekler, s.Bos("lot_id") ? null : s.Metin("lot_id"), "Lot");
-                seri.MinWidth = 200;
-                var g = new SarfGirdisi(s, seri,
+                var lotAlani = Ui.Secim(null, secenekler, s.Bos("lot_id") ? null : s.Metin("lot_id"), "Lot");
+                lotAlani.MinWidth = 200;
+                var g = new SarfGirdisi(s, lotAlani,
                     Adet(null, s["verilen_adet"] ?? s["teorik_adet"], 80),
                     Adet(null, s["kullanilan_adet"], 80),
                     Adet(null, s["fire_adet"], 70),
@@ -511,14 +511,14 @@ public static class AtolyeSayfasi
                 girdiler.Add(g);
 
                 string ad = amb?.Metin("ad") ?? "";
-                object cell = s.Tam("basili") == 1 ? Ui.Yatay(6, Ui.Yazi(ad, false, 13), Ui.Rozet("Basılı", "mor")) : ad;
+                object adHucre = s.Tam("basili") == 1 ? Ui.Yatay(6, Ui.Yazi(ad, false, 13), Ui.Rozet("Basılı", "mor")) : ad;
                 // The difference is stored on the row and shown as it is. It is red whenever it is
                 // non-zero.
                 long fark = s.Tam("mutabakat_farki");
                 object farkHucre = fark != 0
                     ? FzArayuz.Sag(FzArayuz.HataYazi(fark.ToString(Inv)))
                     : FzArayuz.Sag(FzArayuz.OkYazi("0"));
-                satirlar.Add(new object[] { cell, seri, Tr.SayiBicim(s["teorik_adet"], 0), g.Ver, g.Kul, g.Fire, g.Iade, farkHucre });
+                satirlar.Add(new object[] { adHucre, lotAlani, Tr.SayiBicim(s["teorik_adet"], 0), g.Ver, g.Kul, g.Fire, g.Iade, farkHucre });
             }
             govde.Children.Add(Ui.Kart(Ui.Dikey(10,
                 Ui.GenisTablo(Ui.Tablo(
@@ -557,8 +557,8 @@ public static class AtolyeSayfasi
                 var kalemler = girdiler.Select(g =>
                 {
                     var v = g.Satir.Kopya();
-                    long lo = Cevir.Tam(g.Lot.SeciliDeger);
-                    v["lot_id"] = lo != 0 ? lo : null;
+                    long lotId = Cevir.Tam(g.Lot.SeciliDeger);
+                    v["lot_id"] = lotId != 0 ? lotId : null;
                     v["verilen_adet"] = TamYuvarla(g.Ver.Deger);
                     v["kullanilan_adet"] = TamYuvarla(g.Kul.Deger);
                     v["fire_adet"] = TamYuvarla(g.Fire.Deger);

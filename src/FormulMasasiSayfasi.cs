@@ -62,10 +62,10 @@ public static class FormulMasasiSayfasi
         if (formul == null)
         {
             List<Kayit> calisilan = app.Listele("formul", new() { ["durum"] = new[] { "taslak", "numune", "musteri_onayli", "dondurulmus" } }, "guncelleme DESC", 40);
-            TabloGorunumu k = Ui.Tablo(new[] { new TabloSutunu("Formül"), new TabloSutunu("Ad", false, "2*"), new TabloSutunu("Ürün", false, "2*"), new TabloSutunu("Durum"), new TabloSutunu("Mevzuat"), new TabloSutunu("Toplam %", true) },
+            TabloGorunumu tablo = Ui.Tablo(new[] { new TabloSutunu("Formül"), new TabloSutunu("Ad", false, "2*"), new TabloSutunu("Ürün", false, "2*"), new TabloSutunu("Durum"), new TabloSutunu("Mevzuat"), new TabloSutunu("Toplam %", true) },
                 calisilan.Select(x => new object?[] { Ui.Baglanti(Fz.FormulEtiketi(x), () => Git(x.Id)), x.Metin("ad"), x.Bos("urun_id") ? "—" : app.GorunumAdi("urun", x.Tam("urun_id")), Ui.SecimRozeti(app, "formul", "durum", x["durum"]), Ui.SecimRozeti(app, "formul", "mevzuat_sonucu", x["mevzuat_sonucu"]), Tr.SayiKisa(x["toplam_yuzde"], 4) }).ToList(),
                 onTik: i => Git(calisilan[i].Id), bos: "Henüz formül yok.");
-            SayfaIcerigi bos = new(Ui.Dikey(16, arama, Ui.Kart(k, baslik: "Çalışılan formüller")));
+            SayfaIcerigi bos = new(Ui.Dikey(16, arama, Ui.Kart(tablo, baslik: "Çalışılan formüller")));
             if (yazabilir) bos.Aksiyonlar.Add(Ui.Buton("Yeni formül", "ana", ikon: "ekle", onTik: () => { long? y = Gezgin.YeniKayit("formul"); if (y is { } yeni) Git(yeni); }));
             return bos;
         }
@@ -76,7 +76,7 @@ public static class FormulMasasiSayfasi
         string etiketAdi = Fz.FormulEtiketi(formul);
         string durum = formul.Metin("durum");
 
-        Yigin gv = Ui.Dikey(16, arama);
+        Yigin govde = Ui.Dikey(16, arama);
 
         // --- özet ---
         string sonucRenk = m.Sonuc switch { "uygun" => "yesil", "uyari" => "sari", "uygunsuz" => "kirmizi", _ => "gri" };
@@ -88,7 +88,7 @@ public static class FormulMasasiSayfasi
             Ui.Istatistik("En düşük MoS", m.EnDusukMos is { } enDusuk ? Tr.SayiBicim(enDusuk, 0) : "—", "terazi", m.EnDusukMos < 100 ? "kirmizi" : "turkuaz", "Ön hesap"),
         };
         if (maliyet) ozet.Add(Ui.Istatistik("Kg maliyeti", Tr.ParaBicim(Fz.FormulKgMaliyet(app, formul.Id), "₺"), "para", "turuncu", "Güncel kurla"));
-        gv.Children.Add(Ui.Izgara(ozet, maliyet ? 5 : 4, 16, 170));
+        govde.Children.Add(Ui.Izgara(ozet, maliyet ? 5 : 4, 16, 170));
 
         // The total counts as wrong when it is more than 0.001 away from 100, so a sum of 99.9995
         // still shows as normal.
@@ -108,7 +108,7 @@ public static class FormulMasasiSayfasi
         // Each finding gets its own banner, and only the "uygunsuz" level is shown as an error.
         Yigin ozetKart = Ui.Dikey(10, tanim);
         foreach ((string seviye, string mesaj) in m.Sorunlar) ozetKart.Children.Add(Ui.Uyari((seviye == "uygunsuz" ? "UYGUNSUZ — " : "Uyarı — ") + mesaj, seviye == "uygunsuz" ? "hata" : "uyari"));
-        gv.Children.Add(Ui.Kart(ozetKart, "Formül ve mevzuat özeti"));
+        govde.Children.Add(Ui.Kart(ozetKart, "Formül ve mevzuat özeti"));
 
         // --- işlemler ---
         void Uygula(Func<long> islem, string basari)
@@ -179,13 +179,13 @@ public static class FormulMasasiSayfasi
             {
                 // The role is checked again when the click is handled.
                 if (!teknik) { app.Bildir("hata", "Formülü yalnızca teknik sorumlu dondurabilir."); return; }
-                string g = Fz.Metin(gerekce?.Deger);
+                string gerekceMetni = Fz.Metin(gerekce?.Deger);
                 long dkId = Cevir.Tam(degisiklik?.SeciliDeger);
                 Uygula(() =>
                 {
                     // Blank inputs keep the stored justification and change record, so freezing
                     // never clears them.
-                    app.Kaydet("formul", new Kayit { ["durum"] = "dondurulmus", ["uyari_kabul_gerekcesi"] = g.Length > 0 ? g : formul["uyari_kabul_gerekcesi"], ["degisiklik_kaydi_id"] = dkId != 0 ? dkId : formul["degisiklik_kaydi_id"] }, formul.Id);
+                    app.Kaydet("formul", new Kayit { ["durum"] = "dondurulmus", ["uyari_kabul_gerekcesi"] = gerekceMetni.Length > 0 ? gerekceMetni : formul["uyari_kabul_gerekcesi"], ["degisiklik_kaydi_id"] = dkId != 0 ? dkId : formul["degisiklik_kaydi_id"] }, formul.Id);
                     return 0;
                 }, etiketAdi + " donduruldu; ürünün aktif formülü, INCI listesi ve etiket uyarıları güncellendi.");
             });
@@ -195,39 +195,39 @@ public static class FormulMasasiSayfasi
             if (uygunsuz) { dondur.IsEnabled = false; dondur.ToolTip = "Uygunsuz formül dondurulamaz"; }
             islemler.Children.Add(dondur);
         }
-        if (islemler.Children.Count > 0) gv.Children.Add(Ui.Kart(islemler, "İşlemler"));
+        if (islemler.Children.Count > 0) govde.Children.Add(Ui.Kart(islemler, "İşlemler"));
 
         // --- parti ölçekleme ---
         decimal? parti = Tr.SayiCoz(Fz.Metin(b.Al("parti")));
         // The batch size comes from a positive "parti" parameter, otherwise a positive standard
         // batch on the formula, otherwise 100 kg.
         decimal olcek = parti is > 0m ? parti.Value : (formul.Ondalik("standart_parti_kg") > 0m ? formul.Ondalik("standart_parti_kg") : 100);
-        List<object[]> oran = new();
-        decimal toplam = 0, topMal = 0;
+        List<object[]> tabloSatirlari = new();
+        decimal toplam = 0, toplamMaliyet = 0;
         foreach (Kayit s in satirlar)
         {
-            Kayit? mk = Fz.Satir(app, "malzeme", s["malzeme_id"]);
+            Kayit? malzeme = Fz.Satir(app, "malzeme", s["malzeme_id"]);
             // Each line's kilograms are its percentage of the batch; for example 2.5 % of 200 kg
             // gives 5 kg.
             decimal kg = olcek * s.Ondalik("yuzde") / 100m;
             toplam += kg;
             // A line whose material cannot be found counts as zero cost but still adds to the
             // kilogram total.
-            decimal tl = mk != null ? Fz.MalzemeTl(app, mk) : 0;
-            topMal += kg * tl;
-            UIElement bir = Ui.Yazi("—", true);
-            if (mk != null)
+            decimal tl = malzeme != null ? Fz.MalzemeTl(app, malzeme) : 0;
+            toplamMaliyet += kg * tl;
+            UIElement malzemeHucre = Ui.Yazi("—", true);
+            if (malzeme != null)
             {
-                Button bag = FzArayuz.Bag(mk.Metin("kod") + " " + mk.Metin("ad"), "malzeme", mk.Id);
-                bir = Fz.MalzemeKritik(app, mk) ? Ui.Yatay(6, bag, Ui.Rozet("Kritik", "turuncu", true)) : bag;
+                Button bag = FzArayuz.Bag(malzeme.Metin("kod") + " " + malzeme.Metin("ad"), "malzeme", malzeme.Id);
+                malzemeHucre = Fz.MalzemeKritik(app, malzeme) ? Ui.Yatay(6, bag, Ui.Rozet("Kritik", "turuncu", true)) : bag;
             }
-            List<object> hucreler = new() { s.Metin("faz"), bir, mk?.Metin("fonksiyon") ?? string.Empty, ((s.Metin("miktar_turu") == "qs") ? "q.s. " : string.Empty) + Tr.SayiKisa(s["yuzde"], 4), Tr.SayiBicim(kg, 3), s.Metin("ekleme_talimati") };
+            List<object> hucreler = new() { s.Metin("faz"), malzemeHucre, malzeme?.Metin("fonksiyon") ?? string.Empty, ((s.Metin("miktar_turu") == "qs") ? "q.s. " : string.Empty) + Tr.SayiKisa(s["yuzde"], 4), Tr.SayiBicim(kg, 3), s.Metin("ekleme_talimati") };
             if (maliyet)
             {
                 hucreler.Add(Tr.ParaBicim(tl, "₺"));
                 hucreler.Add(Tr.ParaBicim(kg * tl, "₺"));
             }
-            oran.Add(hucreler.ToArray());
+            tabloSatirlari.Add(hucreler.ToArray());
         }
         List<TabloSutunu> sutunlar = new() { new TabloSutunu("Faz"), new TabloSutunu("Malzeme", false, "2.4*", 220), new TabloSutunu("Fonksiyon", false, "1.2*", 100), new TabloSutunu("%", true), new TabloSutunu("Kg", true), new TabloSutunu("Not", false, "1.4*", 110, true) };
         // The footer shows the percentage total from the compliance result but the kilogram total
@@ -240,7 +240,7 @@ public static class FormulMasasiSayfasi
             // An empty cell keeps the cost total under the amount column instead of the unit price
             // column.
             altSatir.Add(null);
-            altSatir.Add(Sag(Ui.Kalin(Tr.ParaBicim(topMal, "₺"))));
+            altSatir.Add(Sag(Ui.Kalin(Tr.ParaBicim(toplamMaliyet, "₺"))));
         }
 
         SayiAlani partiKutu = Ui.Sayi(null, olcek, 3, "kg", false);
@@ -250,8 +250,8 @@ public static class FormulMasasiSayfasi
         void Olcekle() => Git(formul.Id, Sayi(b.Al("k")), partiKutu.Deger is > 0m ? partiKutu.Deger.Value.ToString(Inv) : null);
         partiKutu.Kutu.KeyDown += (_, e) => { if (e.Key == Key.Enter) Olcekle(); };
         TextBlock etiket = Ui.Yazi("Parti", false, 13, true, false); etiket.VerticalAlignment = VerticalAlignment.Center;
-        gv.Children.Add(Ui.Kart(Ui.Dikey(10, Ui.Yatay(8, etiket, partiKutu, Ui.Buton("Ölçekle", "hayalet", ikon: "hesap", onTik: Olcekle)),
-            Ui.Tablo(sutunlar, oran, altSatir, null, "Kayıt bulunamadı.", true, null, true)), "Formül satırları ve " + Tr.SayiKisa(olcek, 3) + " kg parti ölçeği"));
+        govde.Children.Add(Ui.Kart(Ui.Dikey(10, Ui.Yatay(8, etiket, partiKutu, Ui.Buton("Ölçekle", "hayalet", ikon: "hesap", onTik: Olcekle)),
+            Ui.Tablo(sutunlar, tabloSatirlari, altSatir, null, "Kayıt bulunamadı.", true, null, true)), "Formül satırları ve " + Tr.SayiKisa(olcek, 3) + " kg parti ölçeği"));
 
         // --- INCI açılımı ---
         Dictionary<string, string> ekRenkleri = new() { ["ek2_yasakli"] = "kirmizi", ["ek3_kisitli"] = "turuncu", ["ek4_renklendirici"] = "pembe", ["ek5_koruyucu"] = "mavi", ["ek6_uv_filtre"] = "mor", ["alerjen_parfum"] = "sari", ["ic_politika"] = "gri" };
@@ -259,7 +259,7 @@ public static class FormulMasasiSayfasi
         {
             WrapPanel ek = new();
             // List keys without a color in the map are shown gray.
-            foreach ((string anahtar, string etiket2) in md.Ek) { Border r = Ui.Rozet(etiket2, ekRenkleri.TryGetValue(anahtar, out string? renk) ? renk : "gri", true); r.Margin = new Thickness(0, 1, 4, 1); ek.Children.Add(r); }
+            foreach ((string anahtar, string ekAdi) in md.Ek) { Border r = Ui.Rozet(ekAdi, ekRenkleri.TryGetValue(anahtar, out string? renk) ? renk : "gri", true); r.Margin = new Thickness(0, 1, 4, 1); ek.Children.Add(r); }
             if (md.Alerjen) ek.Children.Add(Ui.Rozet("Etikette beyan", "sari", true));
             string durumMetin = md.Durum switch { "uygun" => "Uygun", "uyari" => "Uyarı", "uygunsuz" => "Uygunsuz", _ => md.Durum };
             string durumRenk = md.Durum switch { "uygun" => "yesil", "uyari" => "sari", "uygunsuz" => "kirmizi", _ => "gri" };
@@ -269,22 +269,22 @@ public static class FormulMasasiSayfasi
                 string.Join(" + ", md.Kaynak), ek, Ui.Rozet(durumMetin, durumRenk, true),
                 md.Max is { } max ? "%" + Tr.SayiKisa(max, 4) : (md.Esik is { } esik ? "eşik %" + Tr.SayiKisa(esik, 4) : string.Empty), string.Join("; ", md.Notlar) };
         }).ToList();
-        gv.Children.Add(Ui.Kart(Ui.GenisTablo(Ui.Tablo(new[] { new TabloSutunu("INCI", false, "1.6*", 170), new TabloSutunu("CAS"), new TabloSutunu("Üründe %", true), new TabloSutunu("Kaynak malzeme", false, "1.6*", 150, true), new TabloSutunu("Listeler", false, "1.3*", 130), new TabloSutunu("Sonuç"), new TabloSutunu("Sınır"), new TabloSutunu("Not", false, "1.6*", 150, true) }, inciSatir, null, null, "Formülde satır yok.", true, null, false), 1100), "INCI açılımı (azalan konsantrasyon)"));
+        govde.Children.Add(Ui.Kart(Ui.GenisTablo(Ui.Tablo(new[] { new TabloSutunu("INCI", false, "1.6*", 170), new TabloSutunu("CAS"), new TabloSutunu("Üründe %", true), new TabloSutunu("Kaynak malzeme", false, "1.6*", 150, true), new TabloSutunu("Listeler", false, "1.3*", 130), new TabloSutunu("Sonuç"), new TabloSutunu("Sınır"), new TabloSutunu("Not", false, "1.6*", 150, true) }, inciSatir, null, null, "Formülde satır yok.", true, null, false), 1100), "INCI açılımı (azalan konsantrasyon)"));
 
         // --- etiket metni ---
-        Yigin etik = Ui.Dikey(10);
+        Yigin etiketKart = Ui.Dikey(10);
         // Oral-care products label fragrance components as "Aroma", while all others use "Parfum".
-        etik.Children.Add(Ui.Ipucu("Etiket INCI listesi (azalan sıra; parfüm bileşenleri \"" + (urun?.Metin("kategori") == "agiz_dis" ? "Aroma" : "Parfum") + "\", eşiği aşan alerjenler ayrıca; renklendiriciler sonda)"));
+        etiketKart.Children.Add(Ui.Ipucu("Etiket INCI listesi (azalan sıra; parfüm bileşenleri \"" + (urun?.Metin("kategori") == "agiz_dis" ? "Aroma" : "Parfum") + "\", eşiği aşan alerjenler ayrıca; renklendiriciler sonda)"));
         MetinAlani inci = Ui.UzunMetin(null, m.InciListesi); inci.Kutu.IsReadOnly = true;
-        etik.Children.Add(inci);
-        if (m.EtiketUyarilari.Count > 0) { etik.Children.Add(Ui.UstBaslik("Etikete taşınacak uyarılar")); foreach (string uy in m.EtiketUyarilari) etik.Children.Add(Ui.Yazi("• " + uy)); }
-        else etik.Children.Add(Ui.Yazi("Ek listelerden gelen zorunlu etiket uyarısı yok.", true));
+        etiketKart.Children.Add(inci);
+        if (m.EtiketUyarilari.Count > 0) { etiketKart.Children.Add(Ui.UstBaslik("Etikete taşınacak uyarılar")); foreach (string uy in m.EtiketUyarilari) etiketKart.Children.Add(Ui.Yazi("• " + uy)); }
+        else etiketKart.Children.Add(Ui.Yazi("Ek listelerden gelen zorunlu etiket uyarısı yok.", true));
         // The threshold shown is 0.01 % for rinse-off use and 0.001 % for every other context.
-        if (m.Alerjenler.Count > 0) etik.Children.Add(Ui.ZenginYazi(("Beyan edilecek alerjenler: ", true), string.Join(", ", m.Alerjenler) + " (" + (m.Baglam.Kullanim == "durulanan" ? "%0,01" : "%0,001") + " eşiği)"));
+        if (m.Alerjenler.Count > 0) etiketKart.Children.Add(Ui.ZenginYazi(("Beyan edilecek alerjenler: ", true), string.Join(", ", m.Alerjenler) + " (" + (m.Baglam.Kullanim == "durulanan" ? "%0,01" : "%0,001") + " eşiği)"));
         // The comparison ignores leading and trailing whitespace, so only a real difference in
         // content raises the notice.
-        if (urun != null && !urun.Bos("inci_listesi") && urun.Metin("inci_listesi").Trim() != m.InciListesi.Trim()) etik.Children.Add(Ui.Uyari("Ürün kartındaki INCI listesi bu versiyondan farklı (" + urun.Metin("inci_kaynak") + ").", "bilgi"));
-        gv.Children.Add(Ui.Kart(etik, "Etiket metni"));
+        if (urun != null && !urun.Bos("inci_listesi") && urun.Metin("inci_listesi").Trim() != m.InciListesi.Trim()) etiketKart.Children.Add(Ui.Uyari("Ürün kartındaki INCI listesi bu versiyondan farklı (" + urun.Metin("inci_kaynak") + ").", "bilgi"));
+        govde.Children.Add(Ui.Kart(etiketKart, "Etiket metni"));
 
         // --- MoS ön hesabı ---
         if (m.Sccs != null && m.Mos.Count > 0)
@@ -295,59 +295,59 @@ public static class FormulMasasiSayfasi
                 x.Mos < 100 ? Sag(FzArayuz.HataYazi(Tr.SayiBicim(x.Mos.Value, 0))) : Sag(FzArayuz.OkYazi(Tr.SayiBicim(x.Mos.GetValueOrDefault(), 0))) }).ToList();
             Border kart = Ui.Kart(Ui.Dikey(10, Ui.Tablo(new[] { new TabloSutunu("INCI", false, "2*"), "Üründe %:sag", "NOAEL (mg/kg/gün):sag", "DAp %:sag", "SED (mg/kg/gün):sag", "MoS:sag" }, mos, null, null, "Kayıt bulunamadı.", true, null, true),
                 Ui.Ipucu("SED = günlük kullanım (" + Tr.SayiKisa(m.Sccs.Gunluk, 3) + " g) × kalıcılık (" + Tr.SayiKisa(m.Sccs.Kalicilik, 2) + ") × konsantrasyon × DAp / 60 kg. MoS = NOAEL / SED (≥ 100 beklenir). Ön hesaptır; nihai değerlendirme güvenlilik değerlendiricisine aittir.")), "MoS ön hesabı — " + m.Sccs.Ad);
-            gv.Children.Add(kart);
+            govde.Children.Add(kart);
         }
 
         // --- versiyon karşılaştırma ---
         List<Kayit> eski = app.Listele("formul", new() { ["kod"] = formul["kod"], ["id !="] = formul.Id }, "versiyon DESC");
         if (eski.Count > 0)
         {
-            long kid = Sayi(b.Al("k"));
+            long karsilastirId = Sayi(b.Al("k"));
             // With no "k" given, the comparison uses the recorded previous version, or else the
             // highest other version.
-            if (kid == 0) kid = !formul.Bos("onceki_versiyon_id") ? formul.Tam("onceki_versiyon_id") : eski[0].Id;
-            Kayit? kayit = Fz.Satir(app, "formul", kid);
-            string? parca = parti?.ToString(Inv);
-            Border surumler = Ui.Segment(eski.Select(x => (Ad: Fz.FormulEtiketi(x) + " · " + Fz.SecimAdi(app, "formul", "durum", x["durum"]), Secili: x.Id == kid, Tik: (Action)(() => Git(formul.Id, x.Id, parca)))));
+            if (karsilastirId == 0) karsilastirId = !formul.Bos("onceki_versiyon_id") ? formul.Tam("onceki_versiyon_id") : eski[0].Id;
+            Kayit? kayit = Fz.Satir(app, "formul", karsilastirId);
+            string? partiMetni = parti?.ToString(Inv);
+            Border surumler = Ui.Segment(eski.Select(x => (Ad: Fz.FormulEtiketi(x) + " · " + Fz.SecimAdi(app, "formul", "durum", x["durum"]), Secili: x.Id == karsilastirId, Tik: (Action)(() => Git(formul.Id, x.Id, partiMetni)))));
             // A "k" pointing to a formula with a different code is ignored, so no comparison is
             // shown.
             if (kayit != null && kayit.Metin("kod") == formul.Metin("kod"))
             {
                 Fz.MevzuatSonucu m0 = Fz.FormulMevzuat(app, kayit);
                 Dictionary<string, decimal> h0 = Fz.InciHarita(m0), h1 = Fz.InciHarita(m);
-                List<(string A, string I)> tumInci = new();
+                List<(string Anahtar, string Inci)> tumInci = new();
                 // The union keeps first-seen order, but the label text comes from the newer
                 // formula when both contain the same key.
                 foreach (Fz.Madde md in m0.Maddeler.Concat(m.Maddeler))
-                { int sira = tumInci.FindIndex(x => x.A == md.Anahtar); if (sira < 0) tumInci.Add((md.Anahtar, md.Inci)); else tumInci[sira] = (md.Anahtar, md.Inci); }
-                List<object[]> karsi = tumInci.Select(x =>
+                { int sira = tumInci.FindIndex(x => x.Anahtar == md.Anahtar); if (sira < 0) tumInci.Add((md.Anahtar, md.Inci)); else tumInci[sira] = (md.Anahtar, md.Inci); }
+                List<object[]> karsilastirmaSatirlari = tumInci.Select(x =>
                 {
-                    decimal? a = h0.TryGetValue(x.A, out decimal va) ? va : null, yeni = h1.TryGetValue(x.A, out decimal vb) ? vb : null;
+                    decimal? onceki = h0.TryGetValue(x.Anahtar, out decimal va) ? va : null, yeni = h1.TryGetValue(x.Anahtar, out decimal vb) ? vb : null;
                     // A missing side counts as 0, so the difference is still defined for added or
                     // removed items.
-                    decimal fark = yeni.GetValueOrDefault() - a.GetValueOrDefault();
+                    decimal fark = yeni.GetValueOrDefault() - onceki.GetValueOrDefault();
                     // A change of 0.0001 or less counts as the same; up to 0.1 it is shown in
                     // bold; anything larger is shown as an error.
-                    FrameworkElement degisim = a is null ? Ui.Rozet("Yeni", "yesil", true)
+                    FrameworkElement degisim = onceki is null ? Ui.Rozet("Yeni", "yesil", true)
                         : yeni is null ? Ui.Rozet("Çıkarıldı", "kirmizi", true)
                         : Math.Abs(fark) <= 0.0001m ? Sag(Ui.Yazi("aynı", true, 13, false, false))
                         : Math.Abs(fark) <= 0.1m ? Sag(Ui.Kalin((fark > 0m ? "+" : string.Empty) + Tr.SayiBicim(fark, 4)))
                         : Sag(FzArayuz.HataYazi((fark > 0m ? "+" : string.Empty) + Tr.SayiBicim(fark, 4)));
-                    return new object[] { x.I, a != null ? Tr.SayiBicim(a.Value, 4) : "—", yeni != null ? Tr.SayiBicim(yeni.Value, 4) : "—", degisim };
+                    return new object[] { x.Inci, onceki != null ? Tr.SayiBicim(onceki.Value, 4) : "—", yeni != null ? Tr.SayiBicim(yeni.Value, 4) : "—", degisim };
                 }).ToList();
                 Border uyari = Fz.InciDegisti(h0, h1)
                     ? Ui.Uyari("INCI bileşimi değişiyor (yeni / çıkan madde ya da %0,1'den büyük fark): bu versiyon dondurulunca ürün bilgi dosyası ve ÜTS bildirimi \"güncelleme gerekli\" olur, ÜTS güncellenene kadar sevkiyat kilitlenir.", "uyari")
                     : Ui.Uyari("INCI bileşimi pratikte aynı (fark ≤ %0,1): ÜBD/ÜTS güncellemesi gerekmez.", "basari");
-                gv.Children.Add(Ui.Kart(Ui.Dikey(10, surumler, uyari, Ui.Tablo(new[] { new TabloSutunu("INCI", false, "2*"), new TabloSutunu(Fz.FormulEtiketi(kayit) + " %", true), new TabloSutunu(etiketAdi + " %", true), new TabloSutunu("Fark", true) }, karsi, null, null, "Kayıt bulunamadı.", true, null, false)), "Versiyon karşılaştırma"));
+                govde.Children.Add(Ui.Kart(Ui.Dikey(10, surumler, uyari, Ui.Tablo(new[] { new TabloSutunu("INCI", false, "2*"), new TabloSutunu(Fz.FormulEtiketi(kayit) + " %", true), new TabloSutunu(etiketAdi + " %", true), new TabloSutunu("Fark", true) }, karsilastirmaSatirlari, null, null, "Kayıt bulunamadı.", true, null, false)), "Versiyon karşılaştırma"));
             }
         }
 
         // An empty result gives an empty package label instead of null.
         string paket = app.Db.DegerMetin("SELECT `paket_surumu` FROM `madde_kisit` WHERE `aktif` = 1 ORDER BY `id` DESC LIMIT 1") ?? string.Empty;
-        gv.Children.Add(Ui.Ipucu("Kontroller formül masasındaki mevzuat madde listesinden (paket: " + paket + ") çalışır. Program karar vermez, uyarır: güvenlilik değerlendirmesi yetkili değerlendiriciye aittir."));
-        SayfaIcerigi basarili = new(gv) { AltBaslik = etiketAdi + " · " + formul.Metin("ad") };
-        basarili.Aksiyonlar.AddRange(aksiyon);
-        return basarili;
+        govde.Children.Add(Ui.Ipucu("Kontroller formül masasındaki mevzuat madde listesinden (paket: " + paket + ") çalışır. Program karar vermez, uyarır: güvenlilik değerlendirmesi yetkili değerlendiriciye aittir."));
+        SayfaIcerigi icerik = new(govde) { AltBaslik = etiketAdi + " · " + formul.Metin("ad") };
+        icerik.Aksiyonlar.AddRange(aksiyon);
+        return icerik;
     }
 
     static FrameworkElement Sag(FrameworkElement e) => FzArayuz.Sag(e);

@@ -119,13 +119,13 @@ public static class FzArayuz
         // Spreads the order's one-off setup cost evenly over every unit ordered. Example: a setup
         // cost of 5000 over 2500 units gives 2 per unit. Math.Max(1, …) keeps a zero or missing
         // unit total from dividing by zero, so the whole setup cost lands on one unit.
-        decimal payBrim = k.Ondalik("kurulum_maliyeti") / Math.Max(1, k.Tam("toplam_adet"));
+        decimal kurulumPayi = k.Ondalik("kurulum_maliyeti") / Math.Max(1, k.Tam("toplam_adet"));
         foreach (var kalem in app.Kalemler("siparis", k.Id))
         {
             var urun = Fz.Satir(app, "urun", kalem["urun_id"]);
             Fz.UrunMaliyeti? m = urun != null ? Fz.UrunMaliyet(app, urun) : null;
             satirlar.Add(new object?[] { urun?.Metin("ad") ?? "", Tr.SayiBicim(kalem["adet"], 0), Tr.ParaBicim(m?.Bulk ?? 0, "₺"),
-                Tr.ParaBicim(m?.Ambalaj ?? 0, "₺"), Tr.ParaBicim(m?.Iscilik ?? 0, "₺"), Tr.ParaBicim(m?.Genel ?? 0, "₺"), Tr.ParaBicim(payBrim, "₺"),
+                Tr.ParaBicim(m?.Ambalaj ?? 0, "₺"), Tr.ParaBicim(m?.Iscilik ?? 0, "₺"), Tr.ParaBicim(m?.Genel ?? 0, "₺"), Tr.ParaBicim(kurulumPayi, "₺"),
                 Sag(Ui.Kalin(Tr.ParaBicim(m?.Toplam ?? 0, "₺"))), Tr.ParaBicim(kalem["birim_fiyat"], "₺"),
                 Tr.SayiBicim(kalem["sevk_edilen"], 0) + " / " + Tr.SayiBicim(kalem["adet"], 0) });
         }

@@ -94,12 +94,12 @@ public static class FzTestler {
                 new Kayit { ["faz"] = "A", ["malzeme_id"] = suRo, ["miktar_turu"] = "qs" },
                 new Kayit { ["faz"] = "C", ["malzeme_id"] = pe, ["miktar_turu"] = "yuzde", ["yuzde"] = 1.5m }
             });
-            Kayit urunYuksek = Fz.Satir(app, "formul", formId);
-            app.Dogrula(urunYuksek.Metin("mevzuat_sonucu") == "uygunsuz",
-                "Fenoksietanol %1,35 > %1 olduğunda sonuç UYGUNSUZ olmalı, bulunan: " + urunYuksek.Metin("mevzuat_sonucu"));
+            Kayit yuksekFormul = Fz.Satir(app, "formul", formId);
+            app.Dogrula(yuksekFormul.Metin("mevzuat_sonucu") == "uygunsuz",
+                "Fenoksietanol %1,35 > %1 olduğunda sonuç UYGUNSUZ olmalı, bulunan: " + yuksekFormul.Metin("mevzuat_sonucu"));
             // The q.s. water line takes whatever is left after the fixed percentages, here 100 −
             // 1.5 = 98.5%, so the total comes to exactly 100.
-            app.Dogrula(Math.Abs(urunYuksek.Ondalik("toplam_yuzde") - 100m) < 0.0001m, "q.s. satırı toplamı %100'e tamamlamalı.");
+            app.Dogrula(Math.Abs(yuksekFormul.Ondalik("toplam_yuzde") - 100m) < 0.0001m, "q.s. satırı toplamı %100'e tamamlamalı.");
             // Freezing is attempted on the saved draft so that the compliance result computed at
             // save time is what blocks it.
             HataBekle(app, () => app.Kaydet("formul", new Kayit { ["durum"] = "dondurulmus" }, formId),
@@ -157,10 +157,10 @@ public static class FzTestler {
             long v2 = Fz.FormulYeniVersiyon(app, Fz.Satir(app, "formul", v1));
             // v2 starts as a copy of v1's lines; adding niacinamide changes the INCI list, which
             // is what triggers the notification cascade.
-            List<Kayit> v2k = app.Kalemler("formul", v2);
-            v2k.Add(new Kayit { ["faz"] = "A", ["malzeme_id"] = niasin, ["miktar_turu"] = "yuzde", ["yuzde"] = 2 });
+            List<Kayit> v2Satirlari = app.Kalemler("formul", v2);
+            v2Satirlari.Add(new Kayit { ["faz"] = "A", ["malzeme_id"] = niasin, ["miktar_turu"] = "yuzde", ["yuzde"] = 2 });
             // Freezing a new version is refused until it references a change-control record.
-            HataBekle(app, () => app.Kaydet("formul", new Kayit { ["durum"] = "dondurulmus" }, v2, v2k),
+            HataBekle(app, () => app.Kaydet("formul", new Kayit { ["durum"] = "dondurulmus" }, v2, v2Satirlari),
                 "değişiklik kontrol", "Değişiklik kontrol kaydı olmadan yeni versiyon dondurulamamalı");
 
             long dkId = app.Kaydet("gmp_kayit", new Kayit {
@@ -168,12 +168,12 @@ public static class FzTestler {
             });
             // The same line list is passed again so that the frozen v2 contains the niacinamide
             // line.
-            app.Kaydet("formul", new Kayit { ["durum"] = "dondurulmus", ["degisiklik_kaydi_id"] = dkId }, v2, v2k);
-            Kayit urunAf = Fz.Satir(app, "urun", urun);
-            app.Dogrula(urunAf.Tam("aktif_formul_id") == v2, "Yeni versiyon aktif formül olmalı.");
-            app.Dogrula(urunAf.Metin("uts_durum") == "guncelleme_gerekli",
-                "INCI değişince ÜTS durumu \"güncelleme gerekli\" olmalı, bulunan: " + urunAf.Metin("uts_durum"));
-            app.Dogrula(urunAf.Metin("inci_listesi").Contains("Niacinamide"), "Etiket INCI listesi yeni versiyondan yenilenmeli.");
+            app.Kaydet("formul", new Kayit { ["durum"] = "dondurulmus", ["degisiklik_kaydi_id"] = dkId }, v2, v2Satirlari);
+            Kayit guncelUrun = Fz.Satir(app, "urun", urun);
+            app.Dogrula(guncelUrun.Tam("aktif_formul_id") == v2, "Yeni versiyon aktif formül olmalı.");
+            app.Dogrula(guncelUrun.Metin("uts_durum") == "guncelleme_gerekli",
+                "INCI değişince ÜTS durumu \"güncelleme gerekli\" olmalı, bulunan: " + guncelUrun.Metin("uts_durum"));
+            app.Dogrula(guncelUrun.Metin("inci_listesi").Contains("Niacinamide"), "Etiket INCI listesi yeni versiyondan yenilenmeli.");
             app.Dogrula(Fz.Satir(app, "urun_dosyasi", ubd).Metin("durum") == "guncelleme_gerekli", "ÜBD \"güncelleme gerekli\" olmalı.");
             app.Dogrula(Fz.Satir(app, "formul", v1).Metin("durum") == "arsiv", "Önceki dondurulmuş versiyon arşive alınmalı.");
 
@@ -344,17 +344,17 @@ public static class FzTestler {
             app.Dogrula(kalem != null && kalem.Ondalik("birim_maliyet") > 0, "Sipariş kalemine güncel birim maliyet yazılmalı.");
 
             // CİE: öğrenme tarihi + 20 gün (sektör varsayılanı).
-            long sik = app.Kaydet("sikayet", new Kayit {
+            long sikayetId = app.Kaydet("sikayet", new Kayit {
                 ["kayit_turu"] = "ciddi_istenmeyen_etki", ["ogrenme_tarihi"] = Tr.Bugun(),
                 ["aciklama"] = "Test: ciddi istenmeyen etki", ["ciddiyet"] = "ciddi"
             });
-            Kayit s = Fz.Satir(app, "sikayet", sik);
+            Kayit s = Fz.Satir(app, "sikayet", sikayetId);
             // The deadline is the learning date plus the configured day count, 20 by default.
             app.Dogrula(s.Metin("titck_son_tarih") == Tr.TarihEkle(Tr.Bugun(), (int)app.SektorAyarTam("cie_bildirim_gun", 20), "day"),
                 "TİTCK son bildirim tarihi öğrenme + 20 gün olmalı.");
             // A serious adverse-event record must not close with only a root cause; the expected
             // message names CAPA.
-            HataBekle(app, () => app.Kaydet("sikayet", new Kayit { ["durum"] = "kapandi", ["kok_neden"] = "Test" }, sik),
+            HataBekle(app, () => app.Kaydet("sikayet", new Kayit { ["durum"] = "kapandi", ["kok_neden"] = "Test" }, sikayetId),
                 "CAPA", "Ciddi kayıt CAPA ve TİTCK bildirimi olmadan kapanmamalı");
         });
     }

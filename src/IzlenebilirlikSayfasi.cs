@@ -19,7 +19,7 @@ namespace Formuliz
 
         public static object Ciz(Uygulama app, SayfaBaglami b)
         {
-            int afn = 1;
+            int odak = 1;
             // Parametre: lot= (Excel aktarımları ?v=lot&id= de gelir). q= doğrudan numara.
             long lotId = Sayi(b.Al("lot"));
             // Excel exports link back with v=lot&id=, and this is read only when no lot= parameter
@@ -79,10 +79,10 @@ namespace Formuliz
             // appears in the summary hint and is written into the drill record's description.
             var sw = Stopwatch.StartNew();
             Fz.IleriIz ileri = Fz.IzIleri(app, lot.Id);
-            string lt = lot.Metin("lot_turu");
+            string lotTuru = lot.Metin("lot_turu");
             // Only filled or bulk lots have weighings and packaging behind them. For raw material
             // and packaging lots the backward trace stays null and its card is not drawn.
-            Fz.GeriIz geri = (lt == "mamul" || lt == "bulk") ? Fz.IzGeri(app, lot.Id) : null;
+            Fz.GeriIz geri = (lotTuru == "mamul" || lotTuru == "bulk") ? Fz.IzGeri(app, lot.Id) : null;
             sw.Stop();
             decimal sureMs = (decimal)sw.Elapsed.TotalMilliseconds;
             // The drill target is read in minutes and falls back to 240 when the sector setting is
@@ -90,26 +90,25 @@ namespace Formuliz
             long hedefDk = app.SektorAyarTam("mock_recall_hedef_dk", 240L);
 
             // ---- Lot özeti ----
-            lt = lot.Metin("lot_turu");
-            bool kalem = (lt == "hammadde" || lt == "ambalaj");
-            var satirlar_ = new List<(string, object)>
+            bool malzemeLotu = (lotTuru == "hammadde" || lotTuru == "ambalaj");
+            var ozetSatirlari = new List<(string, object)>
             {
                 ("Lot", Ui.Yatay(6, Ui.Kalin(lot.Metin("lot_no")),
                     Ui.SecimRozeti(app, "lot", "lot_turu", lot["lot_turu"]),
                     Ui.SecimRozeti(app, "lot", "durum", lot["durum"]))),
-                (kalem ? "Malzeme" : "Ürün",
-                    kalem ? app.GorunumAdi("malzeme", lot.Tam("malzeme_id")) : app.GorunumAdi("urun", lot.Tam("urun_id"))),
+                (malzemeLotu ? "Malzeme" : "Ürün",
+                    malzemeLotu ? app.GorunumAdi("malzeme", lot.Tam("malzeme_id")) : app.GorunumAdi("urun", lot.Tam("urun_id"))),
                 ("Kabul / üretim", Tr.TarihBicim(lot["kabul_tarihi"]) + " · giriş "
                     + Tr.SayiKisa(lot["giris_miktari"], 3) + " " + lot.Metin("birim") + " · kalan "
                     + Tr.SayiKisa(lot["kalan_miktar"], 3)),
             };
             if (!lot.Bos("tedarikci_id"))
-                satirlar_.Add(("Tedarikçi", app.GorunumAdi("cari", lot.Tam("tedarikci_id"))
+                ozetSatirlari.Add(("Tedarikçi", app.GorunumAdi("cari", lot.Tam("tedarikci_id"))
                     + (lot.Bos("tedarikci_lot_no") ? "" : " · tedarikçi lot " + lot.Metin("tedarikci_lot_no"))));
             if (lot.Metin("sahip") == "musteri_emaneti")
-                satirlar_.Add(("Sahiplik", Ui.Yatay(6, Ui.Rozet("Emanet", "mor", true),
+                ozetSatirlari.Add(("Sahiplik", Ui.Yatay(6, Ui.Rozet("Emanet", "mor", true),
                     Ui.Yazi(app.GorunumAdi("cari", lot.Tam("sahip_cari_id"))))));
-            var ozet = Ui.Dikey(10, FzArayuz.Tanim(2, satirlar_.ToArray()),
+            var ozet = Ui.Dikey(10, FzArayuz.Tanim(2, ozetSatirlari.ToArray()),
                 Ui.Ipucu("İz " + Tr.SayiKisa(sureMs, 1) + " ms'de çıkarıldı (tatbikat hedefi " + hedefDk.ToString(Inv) + " dk)."));
 
             var govde = Ui.Dikey(16, aramaSatiri, Ui.Kart(ozet, "Seçilen lot",
@@ -171,7 +170,7 @@ namespace Formuliz
             if (ileri.Musteriler.Count > 0)
             {
                 // A missing cari row shows as empty cells instead of failing.
-                var ms = ileri.Musteriler.Select(x =>
+                var musteriSatirlari = ileri.Musteriler.Select(x =>
                 {
                     Kayit cari = Fz.Satir(app, "cari", x.CariId);
                     return new object[] { cari?.Metin("unvan") ?? "", cari?.Metin("yetkili_kisi") ?? "",
@@ -180,7 +179,7 @@ namespace Formuliz
                 icerik.Children.Add(Ui.UstBaslik("Etkilenen müşteriler"));
                 icerik.Children.Add(Ui.Tablo(new TabloSutunu[] { new TabloSutunu("Müşteri", false, "2*"), new TabloSutunu("Yetkili", false, "1.2*"),
                     new TabloSutunu("Telefon"), new TabloSutunu("E-posta", false, "1.5*"), "Adet:sag" },
-                    ms, null, null, "Kayıt bulunamadı.", true, null, true));
+                    musteriSatirlari, null, null, "Kayıt bulunamadı.", true, null, true));
             }
             // The export button appears only when there are shipments, because the export lists
             // shipment lines.
@@ -266,7 +265,7 @@ namespace Formuliz
                     KayitIslemleri.Duyur("lot", 0);
                     LotAc(b, lot.Id);
                 });
-                var dakika = Ui.Sayi("Tatbikat süresi (dk)", null, 0, "dk", false, null, null, afn);
+                var dakika = Ui.Sayi("Tatbikat süresi (dk)", null, 0, "dk", false, null, null, odak);
                 var kaydet = Ui.Buton("Tatbikatı kaydet", "ikincil", "sertifika", () =>
                 {
                     // An empty duration becomes 0, and any fraction is cut off by the long cast.

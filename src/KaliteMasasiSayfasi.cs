@@ -154,7 +154,7 @@ public static class KaliteMasasiSayfasi
     {
         string ufuk = Tr.TarihEkle(bugun, 30, "day");
         var noktalar = new List<(Kayit Kalem, List<string> Parametreler)>();
-        var anahtar = new Dictionary<string, int>(StringComparer.Ordinal);
+        var noktaSirasi = new Dictionary<string, int>(StringComparer.Ordinal);
         // Ordering by planned date then id fixes which kalem row becomes a checkpoint's
         // representative and keeps rows in date order. The horizon here is 30 days while the
         // summary card counts 14, so the table can hold more checkpoints than the card shows.
@@ -164,12 +164,12 @@ public static class KaliteMasasiSayfasi
             // three collapse into one table row, keeping the first row seen and collecting every
             // parameter name. Example: two rows for analysis 7, same date, condition 40 °C,
             // parameters pH and viscosity, give one row listing "pH, viscosity".
-            string anh = k.Metin("kalite_analiz_id") + "|" + k.Metin("planlanan_tarih") + "|" + k.Metin("kosul");
-            if (!anahtar.TryGetValue(anh, out int i))
+            string anahtar = k.Metin("kalite_analiz_id") + "|" + k.Metin("planlanan_tarih") + "|" + k.Metin("kosul");
+            if (!noktaSirasi.TryGetValue(anahtar, out int i))
             {
                 // The index is recorded before the add, so it points at the entry appended on the
                 // next line.
-                anahtar[anh] = i = noktalar.Count;
+                noktaSirasi[anahtar] = i = noktalar.Count;
                 noktalar.Add((k, new List<string>()));
             }
 
@@ -184,12 +184,12 @@ public static class KaliteMasasiSayfasi
             // three days past gives -3, shown as "3 gün gecikti".
             int kalan = Tr.GunFarki(bugun, k["planlanan_tarih"]);
             var f = Fz.Satir(app, "formul", k["formul_id"]);
-            long aid = k.Tam("kalite_analiz_id");
+            long analizId = k.Tam("kalite_analiz_id");
             return new object[]
             {
                 Tr.TarihBicim(k["planlanan_tarih"]),
                 kalan >= 0 ? (kalan == 0 ? "bugün" : kalan.ToString(Inv) + " gün") : FzArayuz.HataYazi((-kalan).ToString(Inv) + " gün gecikti"),
-                Ui.Baglanti(k.Metin("no"), () => { if (Gezgin.Duzenle("kalite_analiz", aid)) { yenile(); } }),
+                Ui.Baglanti(k.Metin("no"), () => { if (Gezgin.Duzenle("kalite_analiz", analizId)) { yenile(); } }),
                 (f != null ? Fz.FormulEtiketi(f) + " · " : string.Empty) + (!k.Bos("urun_id") ? app.GorunumAdi("urun", k.Tam("urun_id")) : string.Empty),
                 Fz.KosulAdi(k.Metin("kosul")),
                 k.Tam("kontrol_ay").ToString(Inv) + ". ay",
@@ -229,13 +229,13 @@ public static class KaliteMasasiSayfasi
 
             var formul = Fz.Satir(app, "formul", u["aktif_formul_id"]);
             bool gonderilmedi = u.Metin("uts_durum") != "bildirildi";
-            long uid = u.Id;
+            long urunId = u.Id;
             satirlar.Add(
             [
                 FzArayuz.Bag(u.Metin("ad"), "urun", u.Id),
                 u.Metin("marka"),
                 formul == null ? FzArayuz.HataYazi("yok") : Fz.FormulEtiketi(formul),
-                dosya == null ? Ui.Buton("ÜBD aç", "hayalet", "ekle", () => { if (Gezgin.YeniKayit("urun_dosyasi", new { urun_id = uid }) != null) { yenile(); } })
+                dosya == null ? Ui.Buton("ÜBD aç", "hayalet", "ekle", () => { if (Gezgin.YeniKayit("urun_dosyasi", new { urun_id = urunId }) != null) { yenile(); } })
                               : Ui.Yatay(6, FzArayuz.Bag("%" + Tr.SayiKisa(dosya["tamamlanma_yuzde"], 1), "urun_dosyasi", dosya.Id), Ui.SecimRozeti(app, "urun_dosyasi", "durum", dosya["durum"])),
                 eksik.ToString(Inv),
                 Ui.Dikey(2, Ui.SecimRozeti(app, "urun", "uts_durum", u["uts_durum"]), u.Bos("uts_urun_no") ? null : Ui.Yazi(u.Metin("uts_urun_no"), true, 11.5)),
@@ -249,9 +249,9 @@ public static class KaliteMasasiSayfasi
             new TabloSutunu("Eksik belge", true), new TabloSutunu("ÜTS"), new TabloSutunu("Sevk"),
         ], satirlar, bos: "Kayıt bulunamadı."), 1000), "Ürün bazında ÜBD / ÜTS hazırlığı", Ui.Buton("ÜTS ürün taslağı (Excel)", "hayalet", "indir", () => UtsTaslagi(app))));
 
-        var acj = app.Listele("sevkiyat", new Kosul { ["durum"] = "sevk_edildi", ["uts_verme_durumu"] = "bekliyor" }, "sevk_tarihi ASC", 100);
+        var bekleyenSevkiyatlar = app.Listele("sevkiyat", new Kosul { ["durum"] = "sevk_edildi", ["uts_verme_durumu"] = "bekliyor" }, "sevk_tarihi ASC", 100);
         var secimler = new List<CheckBox>();
-        var sevkSatirlar = acj.Select(s =>
+        var sevkSatirlar = bekleyenSevkiyatlar.Select(s =>
         {
             var cb = new CheckBox { IsChecked = false, VerticalAlignment = VerticalAlignment.Center, Tag = s.Id, ToolTip = "Seç" };
             secimler.Add(cb);
@@ -300,7 +300,7 @@ public static class KaliteMasasiSayfasi
             }));
         }
 
-        govde.Children.Add(Ui.Kart(altSatir, "ÜTS verme bildirimi bekleyen sevkiyatlar", acj.Count > 0 ? Ui.Buton("Verme listesi (Excel)", "hayalet", "indir", () => VermeListesi(app)) : null));
+        govde.Children.Add(Ui.Kart(altSatir, "ÜTS verme bildirimi bekleyen sevkiyatlar", bekleyenSevkiyatlar.Count > 0 ? Ui.Buton("Verme listesi (Excel)", "hayalet", "indir", () => VermeListesi(app)) : null));
         govde.Children.Add(Ui.Ipucu("ÜTS'ye doğrudan bağlantı yoktur: liste ve dosya, ÜTS ekranına giriş / toplu yükleme için hazırlanır. Bildirim ÜTS'de yapıldıktan sonra burada işaretlenir."));
     }
 
