@@ -105,10 +105,10 @@ public static class BelgeServisi {
     }
 
     public static void TabloYaz(BelgeYazici b, IReadOnlyList<string> basliklar, IEnumerable<IReadOnlyList<string>> satirlar,
-        IEnumerable<int>? sayisalSutunlar = null, object? p5 = null, float? p6 = null) {
+        IEnumerable<int>? sayisalSutunlar = null, object? p5 = null, float? satirYuksekligi = null) {
         var sag = new HashSet<int>(sayisalSutunlar ?? []);
         string Hucre(string etiket, int i, string s) => "<" + etiket + (sag.Contains(i) ? " class=\"sag\">" : ">") + BelgeYazici.Metin(s) + "</" + etiket + ">";
-        var tr = p6 is float h ? "<tr style=\"height:" + h.ToString(CultureInfo.InvariantCulture) + "px\">" : "<tr>";
+        var tr = satirYuksekligi is float h ? "<tr style=\"height:" + h.ToString(CultureInfo.InvariantCulture) + "px\">" : "<tr>";
         var sb = new StringBuilder("<table class=\"veri\"><thead><tr>");
         for (int i = 0; i < basliklar.Count; i++) sb.Append(Hucre("th", i, basliklar[i]));
         sb.Append("</tr></thead><tbody>");

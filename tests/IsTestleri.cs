@@ -220,8 +220,8 @@ public class IsTestleri {
         // An open order whose formula was archived by freezing a newer version can still be cancelled.
         var e = app.Listele("uretim_emri", new Kosul { ["durum"] = "planlandi" }).First();
         long v2 = Fz.FormulYeniVersiyon(app, Fz.Satir(app, "formul", e["formul_id"])!);
-        long dk = app.Kaydet("gmp_kayit", new Kayit { ["tur"] = "degisiklik_kontrol", ["baslik"] = "Yeni versiyon", ["durum"] = "devam" });
-        app.Kaydet("formul", new Kayit { ["durum"] = "dondurulmus", ["degisiklik_kaydi_id"] = dk }, v2);
+        long degisiklik = app.Kaydet("gmp_kayit", new Kayit { ["tur"] = "degisiklik_kontrol", ["baslik"] = "Yeni versiyon", ["durum"] = "devam" });
+        app.Kaydet("formul", new Kayit { ["durum"] = "dondurulmus", ["degisiklik_kaydi_id"] = degisiklik }, v2);
         Assert.Equal("arsiv", Fz.Satir(app, "formul", e["formul_id"])!.Metin("durum"));
         app.Kaydet("uretim_emri", new Kayit { ["durum"] = "iptal" }, e.Id);
         Assert.Equal("iptal", Fz.Satir(app, "uretim_emri", e.Id)!.Metin("durum"));
