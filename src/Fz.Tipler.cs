@@ -8,7 +8,7 @@ using CY.Veri;
 public static partial class Fz
 {
     /// <summary>Geri izlemede bir lotun tek girdisi: kaynak, lot, miktar, birim, kişi ve kontrol.</summary>
-    public sealed partial record IzGirdisi(
+    public sealed record IzGirdisi(
         string Kaynak,
         long LotId,
         decimal Miktar,

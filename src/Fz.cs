@@ -369,7 +369,7 @@ public static partial class Fz
 
     // ------------------------------------------------------------------- Müşteri emanet mutabakatı
 
-    public static List<Fz.EmanetSatiri> EmanetMutabakat(CY.Veri.Uygulama app)
+    public static List<EmanetSatiri> EmanetMutabakat(CY.Veri.Uygulama app)
     {
         // Sums movements per owner customer, material and movement type for customer-supplied lots
         // only; consumption, scrap and return movements are stored as negatives, so their cases
@@ -377,7 +377,7 @@ public static partial class Fz
         var satirlar = app.Db.Satirlar("SELECT l.`sahip_cari_id`, l.`malzeme_id`, h.`tur`, SUM(h.`miktar`) AS toplam FROM `lot_hareket` h " +
             "JOIN `lot` l ON l.`id` = h.`lot_id` WHERE l.`sahip` = 'musteri_emaneti' GROUP BY l.`sahip_cari_id`, l.`malzeme_id`, h.`tur`");
 
-        var liste = new List<Fz.EmanetSatiri>();
+        var liste = new List<EmanetSatiri>();
         foreach (var d in satirlar)
         {
             var cariId = d.Tam("sahip_cari_id"); var malzemeId = d.Tam("malzeme_id");
